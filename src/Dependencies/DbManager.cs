@@ -1,0 +1,31 @@
+using Evvavan.Model;
+using log4net;
+using LiteDB;
+
+namespace Evvavan.Dependencies
+{
+    /// <summary>
+    /// Handles projects and <see cref="LiteDatabase"/> instances.
+    /// </summary>
+    public class DbManager : IDbManager
+    {
+        private ILog logger;
+
+        public DbManager()
+        {
+            logger = LogManager.GetLogger(nameof(DbManager));
+        }
+
+        /// <summary>
+        /// The caller owns the returned database and must dispose it.
+        /// </summary>
+        public LiteDatabase CreateInstance(string filePath)
+        {
+            logger.Debug($"Creating database instance for { filePath }...");
+            // Journaling is turned off, so an interrupted write is not rolled back from a journal.
+            var database = new LiteDatabase($"filename={ filePath }; journal=false", null);
+            logger.Debug("Database instance created.");
+            return database;
+        }
+    }
+}
