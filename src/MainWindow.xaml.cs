@@ -14,6 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
+using Xbim.Ifc4.Interfaces;
 using Xbim.Presentation;
 using Xbim.Presentation.LayerStyling;
 
@@ -222,6 +223,10 @@ namespace Evvavan
             {
                 this.OpenSettings();
             }
+            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2a")
+            {
+                this.HideElements(message.Target as List<int>);
+            }
             else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e2b")
             {
                 this.UpdateAvailable();
@@ -269,6 +274,12 @@ namespace Evvavan
             } else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1d")
             {
                 this.OpenActivationWindow();
+            } else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1e")
+            {
+                this.AddRemark();
+            } else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1f")
+            {
+                this.PrintRemarks();
             } else if(message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a")
             {
                 // The GeneralErrorTitle argument is passed but not used for the dialog title;
@@ -424,6 +435,93 @@ namespace Evvavan
         {
             var kvp = (KeyValuePair<string, string>)(sender as MenuItem).DataContext;
             Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, "d5b627ba-49d6-48d4-a5e2-2733a72e2e1e"));
+        }
+
+        private void OnProjectDeleteMenuClicked(object sender, string e)
+        {
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, e, "d5b627ba-49d6-48d4-a5e2-2733a72e1e1f"));
+        }
+
+        private void OnProjectBranchDeleteMenuClicked(object sender, string e)
+        {
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, e, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3a"));
+        }
+
+        private void OnFileMenuOpened(object sender, RoutedEventArgs e)
+        {
+            // The recent files list has no change notification, so it is read again when the File
+            // menu opens (not when a submenu below it opens).
+            if (e.OriginalSource == sender)
+            {
+                this.RecentFilesMenu.Items.Refresh();
+            }
+        }
+
+        private void OnProjectFilesListMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (this.ProjectFilesList.SelectedItem is KeyValuePair<string, string> item)
+            {
+                Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, item.Key, "d5b627ba-49d6-48d4-a5e2-2733a72e1e5b"));
+            }
+        }
+
+        private void OnStructureFilterChanged(object sender, TextChangedEventArgs e)
+        {
+            this.FilterGrid(this.StructureGrid, this.StructureFilter.Text, "d5b627ba-49d6-48d4-a5e2-2733a72e3e1a");
+        }
+
+        private void OnCompareFilterChanged(object sender, TextChangedEventArgs e)
+        {
+            this.FilterGrid(this.CompareGrid, this.CompareFilter.Text, "d5b627ba-49d6-48d4-a5e2-2733a72e3e1b");
+        }
+
+        private void OnStructureGridShowElement(object sender, RoutedEventArgs e)
+        {
+            this.ShowGridElement(this.StructureGrid.SelectedItem as EvvavanProjectItemComparisonItem);
+        }
+
+        private void OnCompareGridShowElement(object sender, RoutedEventArgs e)
+        {
+            this.ShowGridElement(this.CompareGrid.SelectedItem as EvvavanProjectItemComparisonItem);
+        }
+
+        private void OnCompareGridCompareClick(object sender, RoutedEventArgs e)
+        {
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, this.CompareGrid.SelectedItem, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3c"));
+        }
+
+        /// <summary>
+        /// Shows the rows whose label, name, global id or types contain the text, and sends the
+        /// labels of the others so the 3D view greys them out.
+        /// </summary>
+        private void FilterGrid(DataGrid grid, string text, string notification)
+        {
+            var rows = grid.ItemsSource as IEnumerable<EvvavanProjectItemComparisonItem>;
+            if (rows == null) return;
+
+            Func<EvvavanProjectItemComparisonItem, bool> shown = r => new[] { r.Label, r.Name, r.GlobalId, r.Type, r.ObjectType }
+                .Any(v => v != null && v.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+            grid.Items.Filter = o => shown((EvvavanProjectItemComparisonItem)o);
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, rows.Where(r => !shown(r)).Select(r => int.Parse(r.Label)).ToList(), notification));
+        }
+
+        /// <summary>
+        /// Selects the row's element in the 3D view and asks to zoom to it. Comparison rows come from
+        /// other stores, so the element is looked up by its GlobalId in the displayed model.
+        /// </summary>
+        private void ShowGridElement(EvvavanProjectItemComparisonItem row)
+        {
+            if (row == null) return;
+
+            var element = this.viewmodel.CurrentModel?.Instances.OfType<IIfcProduct>().FirstOrDefault(p => p.GlobalId.ToString() == row.GlobalId);
+            if (element == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(Evvavan.Resources.lang.ComparisonControlGridShowElementNotAvailableDesc, Evvavan.Resources.lang.ComparisonControlGridShowElementNotAvailable, MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
+
+            this.viewmodel.CurrentItem = element;
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, Evvavan.Resources.lang.CompareControlGridViewingElement, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3f"));
         }
 
         private void OnSpatialControlMouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -596,6 +694,61 @@ namespace Evvavan
 
         private void ProjectItemsChanged()
         {
+            // The project's item lists have no change notification, so the list and the menus
+            // built from them read them again.
+            this.Dispatcher.Invoke(new Action(() =>
+            {
+                foreach (var items in new ItemsControl[] { this.ProjectFilesList, this.OpenItemMenu, this.CompareWithMenu, this.Compare3dMenu, this.SideBySideMenu, this.DeleteItemMenu, this.DeleteBranchMenu })
+                {
+                    items.GetBindingExpression(ItemsControl.ItemsSourceProperty)?.UpdateTarget();
+                    items.Items.Refresh();
+                }
+            }));
+        }
+
+        private void AddRemark()
+        {
+            var element = this.viewmodel.CurrentItem;
+            if (element == null)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(Evvavan.Resources.lang.CommentViewerNoSelectedElement, Evvavan.Resources.lang.CommentViewerNoSelectedElementTitle, MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
+
+            if (string.IsNullOrEmpty((element as IIfcRoot)?.GlobalId.ToString()))
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(Evvavan.Resources.lang.CommentViewerEmptyGlobalId, Evvavan.Resources.lang.CommentViewerEmptyGlobalIdTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
+            Evvavan.View.RemarkWindow window = new View.RemarkWindow();
+            window.Owner = this;
+            if (window.ShowDialog() != true)
+            {
+                return;
+            }
+
+            var settings = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<IApplicationConfigurator>().Settings;
+            var comment = EvvavanProjectComment.Create(element, window.Remark, settings.UserId, settings.UserName);
+            this.projectManager.EditProject(project => project.Comments.Add(comment));
+        }
+
+        private void PrintRemarks()
+        {
+            var project = this.projectManager.GetProject();
+            if (project == null) return;
+
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = "PDF (*.pdf)|*.pdf", DefaultExt = ".pdf", FileName = project.Name };
+            if (dialog.ShowDialog(this) != true)
+            {
+                return;
+            }
+
+            var generator = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<IHtmlPdfGenerator>();
+            if (!generator.Generate("RemarkReport.cshtml", RemarkReport.Create(project), dialog.FileName))
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(Evvavan.Resources.lang.CommentViewerPdfReportError, Evvavan.Resources.lang.CommentViewerPdfReportErrorTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void OpenSettings()
@@ -751,6 +904,7 @@ namespace Evvavan
             // names are read.
             this.Dispatcher.Invoke(new Action(() =>
             {
+                this.CompareFilter.Text = string.Empty;
                 this.CompareControlGridPane.IsSelected = true;
                 this.CompareControlGridPane.Title = Evvavan.Resources.lang.ComparisonControlGridView + $" ({comparison.OriginProjectItemName} -> {comparison.DestinationProjectItemName})";
                 if (comparison.Is3d)
@@ -768,6 +922,11 @@ namespace Evvavan
                 this.StructureControlGridPane.IsSelected = true;
                 // Resets the comparison tab title, dropping the origin and destination names.
                 this.CompareControlGridPane.Title = Evvavan.Resources.lang.ComparisonControlGridView ?? "";
+                this.StructureFilter.Text = string.Empty;
+                this.CompareFilter.Text = string.Empty;
+                // The rows keep each element's label, name, global id and types as text, as the
+                // comparison grid's rows do.
+                this.StructureGrid.ItemsSource = this.viewmodel.CurrentModel?.Instances.OfType<IIfcProduct>().Select(p => new EvvavanProjectItemComparisonItem(p, null)).ToList();
             }));
         }
 

@@ -1,4 +1,4 @@
-using EvvaVan.Resources;
+using Evvavan.Resources;
 using Evvavan.Model.Extensions;
 using Evvavan.ViewModel;
 using GalaSoft.MvvmLight;

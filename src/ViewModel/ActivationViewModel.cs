@@ -6,7 +6,7 @@ using System.Windows.Media;
 using Evvavan.Dependencies;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using EvvaVan.Resources;
+using Evvavan.Resources;
 using Evvavan.Model.Ling;
 using Evvavan.Model.Extensions;
 using Xceed.Wpf.Toolkit;

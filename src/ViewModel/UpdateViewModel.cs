@@ -79,7 +79,7 @@ namespace Evvavan.ViewModel
                     if (AppInformation == null || AppInformation.Version == null)
                     {
                         if (userInitiated)
-                            Dispatch(()=> MessageBox.Show(lang.UpdateUptodatedesc, lang.UpdateCheckForUpdates));
+                            this.Dispatch(()=> MessageBox.Show(lang.UpdateUptodatedesc, lang.UpdateCheckForUpdates));
                         return;
                     }
 
@@ -93,7 +93,7 @@ namespace Evvavan.ViewModel
                     if (currentVersion >= updateVersion)
                     {
                         if(userInitiated)
-                            Dispatch(() => MessageBox.Show(lang.UpdateUptodatedesc, lang.UpdateCheckForUpdates));
+                            this.Dispatch(() => MessageBox.Show(lang.UpdateUptodatedesc, lang.UpdateCheckForUpdates));
                         return;
                     }
 
@@ -189,19 +189,19 @@ namespace Evvavan.ViewModel
                     {
                         mvLogger.Error("Application downloading returned faulty result.");
                         // This runs on the worker thread, so every dialog goes through Dispatch.
-                        Dispatch(() => MessageBox.Show(lang.UpdateDownloadFailedDesc, lang.UpdateDownloadFailed)); 
+                        this.Dispatch(() => MessageBox.Show(lang.UpdateDownloadFailedDesc, lang.UpdateDownloadFailed)); 
                         workerArgs.Result = false;
                         return;
                     }
                     mvLogger.Debug("Application installer downloaded");
-                    Dispatch(() => MessageBox.Show(lang.UpdateDownloadSuccessfulDesc, lang.UpdateDownloadSuccessful));
+                    this.Dispatch(() => MessageBox.Show(lang.UpdateDownloadSuccessfulDesc, lang.UpdateDownloadSuccessful));
                     workerArgs.Result = true;
                     appUpdater.DownloadProgress -= OnDownloadProgress;
                 }
                 catch (Exception ex)
                 {
                     mvLogger.LogException(ex, nameof(DownloadAndInstallLogic));
-                    Dispatch(() => SendErrorReport(ex, lang.UpdateDownloadFailedDesc, lang.UpdateDownloadFailed, nameof(DownloadAndInstallLogic)));
+                    this.Dispatch(() => SendErrorReport(ex, lang.UpdateDownloadFailedDesc, lang.UpdateDownloadFailed, nameof(DownloadAndInstallLogic)));
                 }
             };
 
@@ -215,7 +215,7 @@ namespace Evvavan.ViewModel
                     if (!appUpdater.StartApplicationInstaller())
                     {
                         mvLogger.Error("Could not start application installer.");
-                        Dispatch(() => MessageBox.Show(lang.UpdateInstallStartFailedDesc, lang.UpdateInstallStartFailed));
+                        this.Dispatch(() => MessageBox.Show(lang.UpdateInstallStartFailedDesc, lang.UpdateInstallStartFailed));
                         return;
                     }
                     mvLogger.Debug("Application installer has been successfully started.");

@@ -38,7 +38,7 @@ namespace Evvavan.Model.Extensions
         /// Shows a modal progress window and runs the worker; the call blocks until the window
         /// closes.
         /// </summary>
-        internal static void DoWorkWithModal(BackgroundWorker bw, bool translateFromEnglish = false, bool preventClosing = false)
+        internal static void DoWorkWithModal(this BackgroundWorker bw, bool translateFromEnglish = false, bool preventClosing = false)
         {
             ProgressWindow splash = new ProgressWindow
             {

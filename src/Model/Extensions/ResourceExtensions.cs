@@ -49,7 +49,7 @@ namespace Evvavan.Model.Extensions
         /// <summary>
         /// Get key using english value
         /// </summary>
-        public static string GetKeyForEnglishValue(string value)
+        public static string GetKeyForEnglishValue(this string value)
         {
             return ResourceManager.GetResourceSet(EnglishCulture, true, true).OfType<System.Collections.DictionaryEntry>().FirstOrDefault(dictionaryEntry => dictionaryEntry.Value.ToString() == value).Key?.ToString();
         }
@@ -57,7 +57,7 @@ namespace Evvavan.Model.Extensions
         /// <summary>
         /// Translate key using currently selected culture and fallback to EnglishCulture
         /// </summary>
-        public static string TranslateFromEnglish(string key)
+        public static string TranslateFromEnglish(this string key)
         {
             string result = CurrentCulture != EnglishCulture ? ResourceManager.GetString(key, CurrentCulture) : ResourceManager.GetString(key, EnglishCulture);
             return result;

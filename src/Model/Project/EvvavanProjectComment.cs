@@ -1,5 +1,7 @@
 using LiteDB;
 using System;
+using Xbim.Common;
+using Xbim.Ifc4.Interfaces;
 
 namespace Evvavan.Model.Project
 {
@@ -29,6 +31,25 @@ namespace Evvavan.Model.Project
         public override string ToString()
         {
             return UserName + " (" + Created.Date.ToShortDateString() + "): " + Comment;
+        }
+
+        /// <summary>
+        /// A new remark by the given user on the element, which must have a GlobalId.
+        /// </summary>
+        public static EvvavanProjectComment Create(IPersistEntity element, string comment, string userId, string userName)
+        {
+            var root = (IIfcRoot)element;
+            return new EvvavanProjectComment
+            {
+                Id = Guid.NewGuid(),
+                Created = DateTime.Now,
+                UserId = userId,
+                UserName = userName,
+                ItemGlobalId = root.GlobalId.ToString(),
+                ItemName = root.Name ?? string.Empty,
+                ItemType = element.ExpressType?.Name,
+                Comment = comment
+            };
         }
 
 

@@ -1,0 +1,31 @@
+using GalaSoft.MvvmLight.Messaging;
+using System;
+using System.Windows;
+
+namespace Evvavan.View
+{
+    /// <summary>
+    /// Interaction logic for ImportWindow.xaml
+    /// </summary>
+    public partial class ImportWindow : Window
+    {
+        public ImportWindow()
+        {
+            InitializeComponent();
+
+            Messenger.Default.Register<NotificationMessage>(this, MessageReceived);
+        }
+
+        private void MessageReceived(NotificationMessage message)
+        {
+            // Ok (after a valid import) and Cancel of ImportViewModel both send CloseImportInitiated.
+            if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2e") { this.Close(); }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            Messenger.Default.Unregister(this);
+            base.OnClosed(e);
+        }
+    }
+}

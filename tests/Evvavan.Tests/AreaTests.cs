@@ -1,0 +1,56 @@
+using System.IO;
+using System.Linq;
+using Evvavan.Dependencies;
+using Evvavan.Model.Extensions;
+using Evvavan.Model.Xbim;
+using Xbim.Ifc4.Interfaces;
+using Xunit;
+
+namespace Evvavan.Tests
+{
+    public class AreaTests
+    {
+        [Theory]
+        [InlineData(House.FloorSlab, 42.5)]   // its only area quantity, whatever its name
+        [InlineData(House.SouthWall, 10.5)]   // NetSideArea before GrossSideArea
+        [InlineData(House.EastWall, 8.25)]    // an area property
+        [InlineData(House.Door, 1.89)]        // Width x Height properties, millimetres
+        [InlineData(House.Window, 1.2)]       // overall width x height, millimetres
+        public void Area_of_a_product(string globalId, double area)
+        {
+            var model = TestEnvironment.OpenData("house-v1.ifc");
+
+            Assert.Equal(area, TestEnvironment.Get<IAreaCalculator>().GetArea(model.Product<IIfcProduct>(globalId), model));
+        }
+
+        [Theory]
+        [InlineData("house-v1.ifc", AreaCalculationType.FirstFloorElements, House.FloorSlab)]
+        [InlineData("house-v1.ifc", AreaCalculationType.AllFloorElements, House.FloorSlab, House.RoofSlab)]
+        [InlineData("house-v2.ifc", AreaCalculationType.RoofElements, House.Roof)]
+        [InlineData("house-v1.ifc", AreaCalculationType.RoofElements, House.RoofSlab)] // no roof: the last storey's slabs
+        [InlineData("house-v1.ifc", AreaCalculationType.Facade, House.SouthWall, House.EastWall, House.InnerWall)]
+        [InlineData("house-v1.ifc", AreaCalculationType.AllWindows, House.Window)]
+        [InlineData("house-v1.ifc", AreaCalculationType.AllDoors, House.Door)]
+        public void Selector_picks_the_elements_of_a_calculation(string file, AreaCalculationType type, params string[] expected)
+        {
+            var model = TestEnvironment.OpenData(file);
+
+            var selected = TestEnvironment.Get<IProductSelector>().GetAllElementsByCalculationType(model, type);
+
+            Assert.Equal(expected, selected.Select(p => p.GetGlobalId()));
+        }
+
+        [Fact]
+        public void Coverings_stand_in_for_slabs_in_a_model_without_slabs()
+        {
+            var path = TestEnvironment.TempFile(".ifc");
+            File.WriteAllText(path, File.ReadAllText(TestEnvironment.DataFile("house-v1.ifc"))
+                .Replace("IFCSLAB(", "IFCCOVERING(").Replace(".FLOOR.)", ".FLOORING.)").Replace(".ROOF.)", ".ROOFING.)"));
+            var model = TestEnvironment.Open(path);
+            var selector = TestEnvironment.Get<IProductSelector>();
+
+            Assert.Equal(new[] { House.FloorSlab }, selector.GetFirstFloorElements(model).Select(p => p.GetGlobalId()));
+            Assert.Equal(new[] { House.FloorSlab, House.RoofSlab }, selector.GetAllSlabElements(model).Select(p => p.GetGlobalId()));
+        }
+    }
+}
