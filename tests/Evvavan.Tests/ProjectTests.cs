@@ -6,6 +6,7 @@ using Evvavan.Dependencies;
 using Evvavan.Model.Extensions;
 using Evvavan.Model.Project;
 using Xbim.Ifc;
+using Xbim.IO;
 using Xbim.Ifc4.Interfaces;
 using Xunit;
 
@@ -77,7 +78,7 @@ namespace Evvavan.Tests
         }
 
         /// <summary>
-        /// The steps of MainViewModel.SaveProjectLogic's worker.
+        /// The steps of MainViewModel.SaveProjectLogic's worker (temp files in the tests' folder).
         /// </summary>
         private static void Save(IDbManager dbManager, EvvavanProject project)
         {
@@ -90,13 +91,12 @@ namespace Evvavan.Tests
                     {
                         if (!db.FileStorage.Exists(file.FileRef))
                         {
-                            var tempFile = Path.GetTempFileName();
+                            var tempFile = TestEnvironment.TempFile(".tmp");
                             file.IfcModel.SaveAs(tempFile, IfcStorageType.Xbim);
                             using (var stream = File.OpenRead(tempFile.Replace(".tmp", file.Extension)))
                             {
                                 db.FileStorage.Upload(file.FileRef, file.Name, stream);
                             }
-                            File.Delete(tempFile);
                         }
                     });
                 }
@@ -118,7 +118,7 @@ namespace Evvavan.Tests
                 {
                     branch.Iterate(file =>
                     {
-                        var tempFile = Path.GetTempFileName().Replace(".tmp", file.Extension);
+                        var tempFile = TestEnvironment.TempFile(file.Extension);
                         using (var fs = File.OpenWrite(tempFile))
                         {
                             db.FileStorage.OpenRead(file.FileRef).CopyTo(fs);

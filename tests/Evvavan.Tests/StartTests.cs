@@ -1,6 +1,7 @@
 using System;
 using Evvavan.Dependencies;
 using Evvavan.Model.Extensions;
+using Evvavan.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 using log4net;
 using SharpRaven;
@@ -26,7 +27,8 @@ namespace Evvavan.Tests
 
             Assert.NotNull(locator.Settings);
             Assert.NotNull(locator.Activation);
-            Assert.NotNull(locator.Trial);
+            // TrialViewModel has a property of a WPF window type and cannot load here.
+            Assert.True(SimpleIoc.Default.IsRegistered<TrialViewModel>());
             Assert.NotNull(locator.Update);
             Assert.NotNull(locator.IfcCompare3d);
             Assert.NotNull(locator.Main);
@@ -37,9 +39,10 @@ namespace Evvavan.Tests
         [Fact]
         public void Error_report_is_false_when_sending_fails()
         {
-            // The DSN of App.config names a host that cannot be reached here.
+            // The locator registers the RavenClient with App.config's DSN, whose host cannot be
+            // reached here.
+            _ = TestEnvironment.Locator;
             var logger = LogManager.GetLogger(nameof(StartTests));
-            Assert.NotNull(TestEnvironment.Locator);
 
             Assert.False(logger.LogExceptionSentry(new InvalidOperationException("test report")));
         }

@@ -47,7 +47,7 @@ namespace Evvavan.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
             AppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             Directory.CreateDirectory(Path.Combine(AppData, "EvvaVan"));
-            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            AppDomain.CurrentDomain.DomainUnload += (s, e) =>
             {
                 try { Directory.Delete(root, true); } catch (IOException) { }
             };
