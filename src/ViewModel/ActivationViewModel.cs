@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Evvavan.Dependencies;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Evvavan.Resources;
 using Evvavan.Model.Ling;
 using Evvavan.Model.Extensions;
 using Xceed.Wpf.Toolkit;

@@ -38,7 +38,8 @@ namespace Evvavan.Tests
         [Fact]
         public void Structure_tree_goes_from_project_to_storeys_to_elements_each_once()
         {
-            var model = TestEnvironment.OpenData("house-v1.ifc");
+            // In v2 the roof slab is both contained in the attic and a part of the roof.
+            var model = TestEnvironment.OpenData("house-v2.ifc");
 
             var tree = NonObservableXbimStructureTree.Create(model);
 
@@ -46,8 +47,9 @@ namespace Evvavan.Tests
             Assert.Equal(House.Project, tree.Node.Entity.Id());
             Assert.Equal(House.Building, building.Node.Entity.Id());
             Assert.Equal(new[] { House.GroundFloor, House.Attic }, building.Children.Select(c => c.Node.Entity.Id()));
-            Assert.Equal(new[] { House.FloorSlab, House.SouthWall, House.EastWall, House.InnerWall, House.Window, House.Door },
+            Assert.Equal(new[] { House.FloorSlab, House.SouthWall, House.EastWall, House.Window, House.Door },
                 building.Children[0].Children.Select(c => c.Node.Entity.Id()));
+            Assert.Equal(new[] { House.RoofSlab, House.Roof }, building.Children[1].Children.Select(c => c.Node.Entity.Id()));
             var labels = tree.Flatten().Select(e => e.EntityLabel).ToList();
             Assert.Equal(12, labels.Count);
             Assert.Equal(labels.Count, labels.Distinct().Count());

@@ -6,8 +6,8 @@ using Evvavan.Dependencies;
 using Evvavan.Model.Extensions;
 using Evvavan.Model.Project;
 using Xbim.Ifc;
-using Xbim.IO;
 using Xbim.Ifc4.Interfaces;
+using Xbim.IO;
 using Xunit;
 
 namespace Evvavan.Tests
@@ -190,6 +190,32 @@ namespace Evvavan.Tests
             {
                 manager.ProjectChanged -= changed;
                 manager.SetProject(null);
+            }
+        }
+
+        /// <summary>
+        /// As MainWindow adds a remark and builds the report it prints (the PDF generator itself
+        /// needs a WPF type and cannot run here).
+        /// </summary>
+        [Fact]
+        public void Remark_on_an_element_is_kept_and_reported_under_it()
+        {
+            var model = TestEnvironment.OpenData("house-v1.ifc");
+            var settings = TestEnvironment.Get<IApplicationConfigurator>().Settings;
+            var projects = TestEnvironment.Get<IProjectManager>();
+            var project = ProjectWithFiles(1);
+            projects.SetProject(project);
+            try
+            {
+                var remark = EvvavanProjectComment.Create(model.Product<IIfcWall>(House.SouthWall), "Check the fire rating", settings.UserId, settings.UserName);
+                projects.EditProject(p => p.Comments.Add(remark));
+
+                Assert.Equal((House.SouthWall, "South wall", "IfcWallStandardCase", settings.UserId), (remark.ItemGlobalId, remark.ItemName, remark.ItemType, remark.UserId));
+                Assert.Same(remark, RemarkReport.Create(project).Elements["Element: South wall"].Single());
+            }
+            finally
+            {
+                projects.SetProject(null);
             }
         }
 

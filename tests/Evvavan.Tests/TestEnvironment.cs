@@ -68,7 +68,6 @@ namespace Evvavan.Tests
             {
                 configurator.Edit(settings => settings.UserId = Guid.NewGuid().ToString());
             }
-            _ = started.Main.Configuration;
             // The tests play the windows' part; Main's own handlers would reach the dispatcher.
             Messenger.Default.Unregister(started.Main);
             return started;
@@ -121,7 +120,7 @@ namespace Evvavan.Tests
         /// <summary>Properties Width 900 and Height 2100 (mm).</summary>
         public const string Door = "3Zu5Bv0LOHrPC10026FoQQ";
         public const string RoofSlab = "0GbvNYBfb7$fbzeBTuSDkE";
-        /// <summary>Only in v2.</summary>
+        /// <summary>Only in v2, where the roof slab is also its part.</summary>
         public const string Roof = "2hQp3FWpv1Tw4Fm_GvOyI1";
     }
 }
