@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using Evvavan.Dependencies;
 using Evvavan.Model.Extensions;
 using Evvavan.ViewModel;
@@ -39,12 +41,24 @@ namespace Evvavan.Tests
         [Fact]
         public void Error_report_is_false_when_sending_fails()
         {
-            // The locator registers the RavenClient with App.config's DSN, whose host cannot be
-            // reached here.
             _ = TestEnvironment.Locator;
-            var logger = LogManager.GetLogger(nameof(StartTests));
-
-            Assert.False(logger.LogExceptionSentry(new InvalidOperationException("test report")));
+            // A loopback port that refuses, so the report never leaves this machine.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            SimpleIoc.Default.Unregister<RavenClient>();
+            SimpleIoc.Default.Register(() => new RavenClient($"http://key@127.0.0.1:{port}/1"));
+            try
+            {
+                Assert.False(LogManager.GetLogger(nameof(StartTests)).LogExceptionSentry(new InvalidOperationException("test report")));
+            }
+            finally
+            {
+                // The locator registers the missing client again, from App.config.
+                SimpleIoc.Default.Unregister<RavenClient>();
+                _ = new ViewModelLocator();
+            }
         }
     }
 }
