@@ -212,6 +212,8 @@ namespace Evvavan.Tests
 
                 Assert.Equal((House.SouthWall, "South wall", "IfcWallStandardCase", settings.UserId), (remark.ItemGlobalId, remark.ItemName, remark.ItemType, remark.UserId));
                 Assert.Same(remark, RemarkReport.Create(project).Elements["Element: South wall"].Single());
+                // HtmlPdfGenerator reads "Resources.Templates.<name>" beside MainWindow (namespace Evvavan).
+                Assert.Contains("Evvavan.Resources.Templates.RemarkReport.cshtml", typeof(RemarkReport).Assembly.GetManifestResourceNames());
             }
             finally
             {
