@@ -22,8 +22,8 @@ namespace Evvavan.Dependencies
         public LiteDatabase CreateInstance(string filePath)
         {
             logger.Debug($"Creating database instance for { filePath }...");
-            // Journaling is turned off, so an interrupted write is not rolled back from a journal.
-            var database = new LiteDatabase($"filename={ filePath }; journal=false", null);
+            // Shared, so the nested instances of one file (open project, then its item) can be open at once.
+            var database = new LiteDatabase($"filename={ filePath }; connection=shared", null);
             logger.Debug("Database instance created.");
             return database;
         }

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -203,7 +204,7 @@ namespace Evvavan.Dependencies
                         logger.Error("Aborting activation.");
                         if (!File.Exists(TrvDataPath))
                         {
-                            var dt = $"{DateTime.Now.ToString("MM/dd/yy")}";
+                            var dt = $"{DateTime.Now.ToString("MM/dd/yy", CultureInfo.InvariantCulture)}";
                             var tr = $"{1}";
                             var enc = StringCipher.Encrypt(string.Join("#", dt, tr), trv);
                             File.WriteAllText(TrvDataPath, enc);
@@ -214,7 +215,7 @@ namespace Evvavan.Dependencies
                             var dec = StringCipher.Decrypt(cipher, trv);
                             var parts = dec.Split('#');
 
-                            var last = DateTime.ParseExact(parts[0], "MM/dd/yy", null);
+                            var last = DateTime.ParseExact(parts[0], "MM/dd/yy", CultureInfo.InvariantCulture);
                             var reqs = Int32.Parse(parts[1]);
 
                             var span = DateTime.Now.Subtract(last);
@@ -226,7 +227,7 @@ namespace Evvavan.Dependencies
                             }
                             else
                             {
-                                dec = StringCipher.Encrypt(string.Join("#", last.ToString("MM/dd/yy"), reqs), trv);
+                                dec = StringCipher.Encrypt(string.Join("#", last.ToString("MM/dd/yy", CultureInfo.InvariantCulture), reqs), trv);
                                 File.WriteAllText(TrvDataPath, dec);
                             }
                         }
@@ -351,7 +352,7 @@ namespace Evvavan.Dependencies
 
                             if (!File.Exists(TrvDataPath))
                             {
-                                var dt = $"{DateTime.Now.ToString("MM/dd/yy")}";
+                                var dt = $"{DateTime.Now.ToString("MM/dd/yy", CultureInfo.InvariantCulture)}";
                                 var tr = $"{1}";
                                 var enc = StringCipher.Encrypt(string.Join("#", dt, tr), trv);
                                 File.WriteAllText(TrvDataPath, enc);
@@ -362,7 +363,7 @@ namespace Evvavan.Dependencies
                                 var dec = StringCipher.Decrypt(cipher, trv);
                                 var parts = dec.Split('#');
 
-                                var last = DateTime.ParseExact(parts[0], "MM/dd/yy", null);
+                                var last = DateTime.ParseExact(parts[0], "MM/dd/yy", CultureInfo.InvariantCulture);
                                 var reqs = Int32.Parse(parts[1]);
 
                                 var span = DateTime.Now.Subtract(last);
@@ -374,7 +375,7 @@ namespace Evvavan.Dependencies
                                 }
                                 else
                                 {
-                                    dec = StringCipher.Encrypt(string.Join("#", last.ToString("MM/dd/yy"), reqs), trv);
+                                    dec = StringCipher.Encrypt(string.Join("#", last.ToString("MM/dd/yy", CultureInfo.InvariantCulture), reqs), trv);
                                     File.WriteAllText(TrvDataPath, dec);
                                 }
                             }

@@ -800,7 +800,7 @@ namespace Evvavan.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to modified.
+        ///   Looks up a localized string similar to Modified.
         /// </summary>
         public static string ComparisonResultModified {
             get {

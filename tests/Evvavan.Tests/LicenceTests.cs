@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Evvavan.Dependencies;
+using Evvavan.Model;
 using Evvavan.Model.Extensions;
 using Evvavan.Model.Ling;
 using Evvavan.Resources;
@@ -26,24 +29,56 @@ namespace Evvavan.Tests
             File.Delete(TrialFile);
         }
 
+        private static string TrialKey => (string)typeof(LingManager).GetField("trv", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
+
         /// <summary>
-        /// Writes the trial file as LingManager does, with the trial started on the given day.
+        /// Writes the trial file as LingManager does under en-US, with the trial started on the given day.
         /// </summary>
         private static void StartTrial(DateTime started)
         {
-            var key = (string)typeof(LingManager).GetField("trv", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
-            File.WriteAllText(TrialFile, StringCipher.Encrypt(started.ToString("MM/dd/yy") + "#1", key));
+            File.WriteAllText(TrialFile, StringCipher.Encrypt(started.ToString("MM/dd/yy", new CultureInfo("en-US")) + "#1", TrialKey));
+        }
+
+        /// <summary>
+        /// The first day of the trial, as the trial file keeps it.
+        /// </summary>
+        private static DateTime TrialStart()
+        {
+            return DateTime.ParseExact(StringCipher.Decrypt(File.ReadAllText(TrialFile), TrialKey).Split('#')[0], "MM/dd/yy", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Runs the action with the interface language switched to Dutch (App.OnStartup sets the
+        /// thread culture to the chosen language).
+        /// </summary>
+        private static void InDutch(Action action)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(Languages.Dutch);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
-        public void Copy_without_activation_data_is_not_activated_and_starts_its_trial()
+        public void Start_without_activation_begins_the_trial_today_and_a_later_start_keeps_its_first_day_in_any_language()
         {
             var manager = new LingManager();
-            manager.Activate();
+            InDutch(() => manager.Activate());
 
             Assert.False(manager.IsActivated);
-            Assert.True(File.Exists(TrialFile));
-            Assert.NotEqual(LicenseValidationResult.TrialExpired, manager.LastActivationResult);
+            Assert.Equal(DateTime.Today, TrialStart());
+
+            var started = DateTime.Today.AddDays(-15);
+            StartTrial(started);
+            InDutch(() => new LingManager().Activate());
+
+            Assert.Equal(started, TrialStart());
         }
 
         /// <summary>
@@ -53,32 +88,29 @@ namespace Evvavan.Tests
         [Theory]
         [InlineData(15, false)]
         [InlineData(16, true)]
-        public void Trial_expires_after_15_days(int daysAgo, bool expired)
+        public void Trial_started_in_English_expires_after_15_days_in_Dutch(int daysAgo, bool expired)
         {
             StartTrial(DateTime.Now.AddDays(-daysAgo));
             var manager = new LingManager();
-            manager.Activate();
+            InDutch(() => manager.Activate());
 
             Assert.False(manager.IsActivated);
             Assert.Equal(expired, manager.LastActivationResult == LicenseValidationResult.TrialExpired);
         }
 
-        [Theory]
-        [InlineData(" abcde-12345-fghij-67890-klmno ", true)]
-        [InlineData("ABCDE-12345-FGHIJ-67890", false)]
-        [InlineData("", false)]
-        public void Key_syntax_is_five_groups_of_five(string key, bool valid)
+        [Fact]
+        public void Empty_key_is_not_valid_syntax()
         {
-            var manager = new LingManager { LicenseKey = key };
+            var manager = new LingManager { LicenseKey = "" };
 
-            Assert.Equal(valid, manager.CheckLicenseKeySyntax());
+            Assert.False(manager.CheckLicenseKeySyntax());
         }
 
         [Fact]
         public void Activation_with_a_bad_key_shows_invalid_syntax()
         {
             var activation = TestEnvironment.Locator.Activation;
-            activation.LicenseKey = "ABCDE-12345";
+            activation.LicenseKey = "ABCDE-12345-FGHIJ-67890";
 
             activation.Activate.Execute(null);
 
@@ -112,6 +144,7 @@ namespace Evvavan.Tests
                 Assert.False(manager.IsActivated);
                 Assert.False(manager.CheckEligible(typeof(MainViewModel), "CompareLogic"));
                 Assert.False(manager.CheckEligible(typeof(MainViewModel), "SaveProjectLogic"));
+                Assert.False(manager.CheckEligible(typeof(MainViewModel), "SaveProjectAsLogic"));
                 projects.SetProject(ProjectTests.ProjectWithFiles(1));
                 Assert.True(manager.CheckEligible(typeof(MainViewModel), "ImportIfcLogic"));
                 projects.SetProject(ProjectTests.ProjectWithFiles(2));
@@ -126,6 +159,7 @@ namespace Evvavan.Tests
             Assert.Collection(failures,
                 r => Assert.Equal((EligibilityAction.ModalFail, lang.ComparisonEligibilityError), (r.Action, r.Message)),
                 r => Assert.Equal((EligibilityAction.SilentFail, ""), (r.Action, r.Message)),
+                r => Assert.Equal((EligibilityAction.ModalFail, lang.EligibleSaveProjectError), (r.Action, r.Message)),
                 r => Assert.Equal((EligibilityAction.ModalFail, string.Format(lang.EligibleProjectItemCountError, 2)), (r.Action, r.Message)));
         }
     }

@@ -32,6 +32,8 @@ namespace Evvavan.Tests
                     (House.InnerWall, ComparisonResult.Missing)
                 },
                 comparison.ComparisonItems.Select(i => (i.GlobalId, i.ComparisonResult)));
+            // The grid's Result column.
+            Assert.Equal(new[] { "Modified", "New", "Missing" }, comparison.ComparisonItems.Select(i => i.Result));
             Assert.Equal(NonObservableXbimStructureTree.Create(v2).Flatten().Select(e => e.EntityLabel), comparison.AllLabels);
         }
 

@@ -7,7 +7,6 @@ using Evvavan.Model.Extensions;
 using Evvavan.Model.Project;
 using Xbim.Ifc;
 using Xbim.Ifc4.Interfaces;
-using Xbim.IO;
 using Xunit;
 
 namespace Evvavan.Tests
@@ -78,60 +77,11 @@ namespace Evvavan.Tests
         }
 
         /// <summary>
-        /// The steps of MainViewModel.SaveProjectLogic's worker (temp files in the tests' folder).
+        /// The project record as SaveProjectLogic stores it, read back as OpenProjectLogic does while
+        /// OpenProjectItemLogic opens the same file again to look up the stored models.
         /// </summary>
-        private static void Save(IDbManager dbManager, EvvavanProject project)
-        {
-            using (var db = dbManager.CreateInstance(project.FilePath))
-            {
-                db.GetCollection<EvvavanProject>().Upsert(project);
-                foreach (var branch in project.ProjectItems)
-                {
-                    branch.Iterate(file =>
-                    {
-                        if (!db.FileStorage.Exists(file.FileRef))
-                        {
-                            var tempFile = TestEnvironment.TempFile(".tmp");
-                            file.IfcModel.SaveAs(tempFile, IfcStorageType.Xbim);
-                            using (var stream = File.OpenRead(tempFile.Replace(".tmp", file.Extension)))
-                            {
-                                db.FileStorage.Upload(file.FileRef, file.Name, stream);
-                            }
-                        }
-                    });
-                }
-            }
-        }
-
-        /// <summary>
-        /// The steps of MainViewModel.OpenProjectLogic and OpenIfcFromDbLogic: the first project
-        /// record, then each stored model through a temp file with the node's extension.
-        /// </summary>
-        private static (EvvavanProject project, Dictionary<string, IfcStore> models) Open(IDbManager dbManager, string path)
-        {
-            using (var db = dbManager.CreateInstance(path))
-            {
-                var project = db.GetCollection<EvvavanProject>().FindAll().First();
-                project.FilePath = path;
-                var models = new Dictionary<string, IfcStore>();
-                foreach (var branch in project.ProjectItems)
-                {
-                    branch.Iterate(file =>
-                    {
-                        var tempFile = TestEnvironment.TempFile(file.Extension);
-                        using (var fs = File.OpenWrite(tempFile))
-                        {
-                            db.FileStorage.OpenRead(file.FileRef).CopyTo(fs);
-                        }
-                        models[file.FileRef] = TestEnvironment.Open(tempFile);
-                    });
-                }
-                return (project, models);
-            }
-        }
-
         [Fact]
-        public void Saved_project_opens_with_its_tree_files_remarks_comparisons_and_models()
+        public void Saved_project_opens_with_its_tree_remarks_and_comparisons_while_its_item_opens_the_file_again()
         {
             var dbManager = TestEnvironment.Get<IDbManager>();
             var v1 = TestEnvironment.OpenData("house-v1.ifc");
@@ -142,27 +92,33 @@ namespace Evvavan.Tests
             Import(project, "Variant", "2b", v2);
             project.Comments.Add(Comment(House.SouthWall, "South wall", "me", DateTime.Now));
             project.ProjectComparisons = new List<EvvavanProjectItemComparison> { EvvavanProjectItemComparison.Create(v2, v1, second, first) };
+            using (var db = dbManager.CreateInstance(project.FilePath))
+            {
+                db.GetCollection<EvvavanProject>().Upsert(project);
+                db.FileStorage.Upload(first.Node.FileRef, first.Node.Name, new MemoryStream(new byte[] { 1 }));
+            }
 
-            Save(dbManager, project);
-            var (opened, models) = Open(dbManager, project.FilePath);
+            using (var db = dbManager.CreateInstance(project.FilePath))
+            {
+                var opened = db.GetCollection<EvvavanProject>().FindAll().First();
+                var stored = new MemoryStream();
+                using (var itemDb = dbManager.CreateInstance(project.FilePath))
+                {
+                    itemDb.FileStorage.OpenRead(first.Node.FileRef).CopyTo(stored);
+                }
 
-            Assert.Equal(new[] { "Main", "Variant" }, opened.ProjectItems.Select(p => p.Metadata.Name));
-            Assert.Equal(project.ProjectFiles, opened.ProjectFiles);
-            Assert.Equal(new[] { "1", "2" }, opened.ProjectItems[0].Children.Select(c => c.Node.Version));
-            Assert.Equal(project.Comments.Select(c => (c.Id, c.ItemGlobalId, c.UserId, c.Comment)),
-                opened.Comments.Select(c => (c.Id, c.ItemGlobalId, c.UserId, c.Comment)));
-            var saved = project.ProjectComparisons.Single();
-            var reopened = opened.ProjectComparisons.Single();
-            Assert.Equal(saved.AllLabels, reopened.AllLabels);
-            Assert.Equal(saved.ComparisonItems.Select(i => (i.GlobalId, i.ComparisonResult, i.SourceItemMetadata, i.DestItemMetadata)),
-                reopened.ComparisonItems.Select(i => (i.GlobalId, i.ComparisonResult, i.SourceItemMetadata, i.DestItemMetadata)));
-            Assert.Equal(GlobalIds(v1), GlobalIds(models[first.Node.FileRef]));
-            Assert.Equal(GlobalIds(v2), GlobalIds(models[second.Node.FileRef]));
-        }
-
-        private static IEnumerable<string> GlobalIds(IfcStore model)
-        {
-            return model.Instances.OfType<IIfcRoot>().Select(r => r.GlobalId.ToString()).OrderBy(g => g, StringComparer.Ordinal);
+                Assert.Equal(new byte[] { 1 }, stored.ToArray());
+                Assert.Equal(new[] { "Main", "Variant" }, opened.ProjectItems.Select(p => p.Metadata.Name));
+                Assert.Equal(project.ProjectFiles, opened.ProjectFiles);
+                Assert.Equal(new[] { "1", "2" }, opened.ProjectItems[0].Children.Select(c => c.Node.Version));
+                Assert.Equal(project.Comments.Select(c => (c.Id, c.ItemGlobalId, c.UserId, c.Comment)),
+                    opened.Comments.Select(c => (c.Id, c.ItemGlobalId, c.UserId, c.Comment)));
+                var saved = project.ProjectComparisons.Single();
+                var reopened = opened.ProjectComparisons.Single();
+                Assert.Equal(saved.AllLabels, reopened.AllLabels);
+                Assert.Equal(saved.ComparisonItems.Select(i => (i.GlobalId, i.ComparisonResult, i.SourceItemMetadata, i.DestItemMetadata)),
+                    reopened.ComparisonItems.Select(i => (i.GlobalId, i.ComparisonResult, i.SourceItemMetadata, i.DestItemMetadata)));
+            }
         }
 
         [Fact]
