@@ -41,6 +41,7 @@ namespace Evvavan.ViewModel
             Register<TrialViewModel, TrialViewModel>();
             Register<UpdateViewModel, UpdateViewModel>();
             Register<IfcCompare3dViewModel, IfcCompare3dViewModel>();
+            Register<AreaCalculationViewModel, AreaCalculationViewModel>();
 
             // On first start MainViewModel makes the default configuration (in the system's
             // language), which the settings window and the autosave check expect.
@@ -67,6 +68,8 @@ namespace Evvavan.ViewModel
         public UpdateViewModel Update => ServiceLocator.Current.GetInstance<UpdateViewModel>();
 
         public IfcCompare3dViewModel IfcCompare3d => ServiceLocator.Current.GetInstance<IfcCompare3dViewModel>();
+
+        public AreaCalculationViewModel AreaCalculation => ServiceLocator.Current.GetInstance<AreaCalculationViewModel>();
 
         private static void Register<TInterface, TClass>() where TInterface : class where TClass : class, TInterface
         {

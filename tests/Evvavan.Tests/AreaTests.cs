@@ -3,6 +3,7 @@ using System.Linq;
 using Evvavan.Dependencies;
 using Evvavan.Model.Extensions;
 using Evvavan.Model.Xbim;
+using Evvavan.ViewModel;
 using Xbim.Ifc4.Interfaces;
 using Xunit;
 
@@ -51,6 +52,31 @@ namespace Evvavan.Tests
 
             Assert.Equal(new[] { House.FloorSlab }, selector.GetFirstFloorElements(model).Select(p => p.GetGlobalId()));
             Assert.Equal(new[] { House.FloorSlab, House.RoofSlab }, selector.GetAllSlabElements(model).Select(p => p.GetGlobalId()));
+        }
+
+        [Fact]
+        public void Area_tab_sums_included_minus_subtracted_areas_of_the_chosen_type()
+        {
+            var main = TestEnvironment.Locator.Main;
+            var shown = main.CurrentModel;
+            main.CurrentModel = TestEnvironment.OpenData("house-v1.ifc");
+            try
+            {
+                var areas = TestEnvironment.Locator.AreaCalculation;
+                areas.SelectedType = areas.Types.Single(t => t.Type == AreaCalculationType.Facade);
+                Assert.Equal(new[] { ("South wall", 10.5), ("East wall", 8.25), ("Inner wall", 0.0) }, areas.Items.Select(i => (i.Name, i.Area)));
+                areas.Calculate.Execute(null);
+                Assert.Equal(18.75, areas.Sum);
+
+                areas.Items[0].Inclusion = AreaCalculationInclusion.Exclude;
+                areas.Items[1].Inclusion = AreaCalculationInclusion.Subtract;
+                areas.Calculate.Execute(null);
+                Assert.Equal(-8.25, areas.Sum);
+            }
+            finally
+            {
+                main.CurrentModel = shown;
+            }
         }
     }
 }
