@@ -15,6 +15,8 @@ namespace Evvavan.ViewModel
     /// </summary>
     public class AreaCalculationViewModel : ViewModelBase
     {
+        private AreaCalculationTypeOption selectedType;
+
         public List<AreaCalculationTypeOption> Types { get; } = new List<AreaCalculationTypeOption>
         {
             new AreaCalculationTypeOption(AreaCalculationType.FirstFloorElements, lang.FirstFloorElements),
@@ -44,8 +46,6 @@ namespace Evvavan.ViewModel
 
         public RelayCommand Calculate { get; set; }
 
-        AreaCalculationTypeOption selectedType;
-
         public AreaCalculationViewModel()
         {
             Calculate = new RelayCommand(() =>
@@ -59,7 +59,7 @@ namespace Evvavan.ViewModel
         /// <summary>
         /// A fresh calculator each time, since AreaCalculator keeps the units of the first model it sees.
         /// </summary>
-        void ListItems()
+        private void ListItems()
         {
             var model = SimpleIoc.Default.GetInstance<MainViewModel>().CurrentModel;
             var calculator = SimpleIoc.Default.GetInstanceWithoutCaching<IAreaCalculator>();
