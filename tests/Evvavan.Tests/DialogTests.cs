@@ -4,13 +4,15 @@ using System.Linq;
 using Evvavan.Dependencies;
 using Evvavan.Model;
 using Evvavan.Model.Project;
+using Evvavan.Resources;
 using GalaSoft.MvvmLight.Messaging;
+using Xbim.Ifc4.Interfaces;
 using Xunit;
 
 namespace Evvavan.Tests
 {
     /// <summary>
-    /// The import and settings windows' view models, as the windows use them.
+    /// The windows' view models, as the windows use them.
     /// </summary>
     public class DialogTests
     {
@@ -104,6 +106,51 @@ namespace Evvavan.Tests
             settings.Ok.Execute(null);
 
             Assert.Equal("Stored name", configurator.Settings.UserName);
+        }
+
+        [Fact]
+        public void Side_by_side_window_shows_the_base_as_original_and_titles_both_with_their_versions()
+        {
+            var projects = TestEnvironment.Get<IProjectManager>();
+            var project = ProjectTests.ProjectWithFiles(0);
+            var v1 = ProjectTests.Import(project, "Main", "1");
+            var v2 = ProjectTests.Import(project, "Main", "2");
+            v1.Node.ComparisonModel = TestEnvironment.OpenData("house-v1.ifc");
+            v2.Node.ComparisonModel = TestEnvironment.OpenData("house-v2.ifc");
+            // What MainViewModel.OpenSideBySideLogic stores with v2 as base (its continuation uses WPF and cannot run here).
+            project.OriginalComparisonElement = v2.Node.FileRef;
+            project.DestinationComparisonElement = v1.Node.FileRef;
+            projects.SetProject(project);
+            var compare = TestEnvironment.Locator.IfcCompare3d;
+
+            List<NotificationMessage> sent;
+            try
+            {
+                // What IfcCompare3dWindow sends once rendered.
+                sent = Sent(() => Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3e")));
+            }
+            finally
+            {
+                projects.SetProject(null);
+            }
+
+            Assert.Same(v2.Node.ComparisonModel, compare.OriginalModel);
+            Assert.Same(v1.Node.ComparisonModel, compare.DestinationModel);
+            Assert.Equal(lang.IfcCompare3dOriginalModel + " (house  v: 2)", sent.Single(m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e1b").Target);
+            Assert.Equal(lang.IfcCompare3dDestinationModel + " (house  v: 1)", sent.Single(m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e1c").Target);
+        }
+
+        [Fact]
+        public void Hide_selected_element_sends_its_label_and_clears_the_selection()
+        {
+            var main = TestEnvironment.Locator.Main;
+            main.CurrentItem = TestEnvironment.OpenData("house-v1.ifc").Product<IIfcWall>(House.SouthWall);
+            var label = main.CurrentItem.EntityLabel;
+
+            var sent = Sent(() => main.HideSelectedElement.Execute(null));
+
+            Assert.Equal(new[] { label }, sent.Single(m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2a").Target as List<int>);
+            Assert.Null(main.CurrentItem);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Evvavan.Dependencies;
 using Evvavan.Model.Extensions;
 using Evvavan.ViewModel;
@@ -25,33 +27,49 @@ namespace Evvavan.Tests
             Assert.IsType<HtmlPdfGenerator>(SimpleIoc.Default.GetInstance<IHtmlPdfGenerator>());
             Assert.IsType<AreaCalculator>(SimpleIoc.Default.GetInstance<IAreaCalculator>());
             Assert.IsType<ProductSelector>(SimpleIoc.Default.GetInstance<IProductSelector>());
-            Assert.NotNull(SimpleIoc.Default.GetInstance<RavenClient>());
+            Assert.True(SimpleIoc.Default.IsRegistered<RavenClient>());
 
-            Assert.NotNull(locator.Settings);
-            Assert.NotNull(locator.Activation);
+            // SimpleIoc throws for a view model it cannot make.
+            _ = (locator.Settings, locator.Activation, locator.Update, locator.IfcCompare3d, locator.Main);
             // TrialViewModel has a property of a WPF window type and cannot load here.
             Assert.True(SimpleIoc.Default.IsRegistered<TrialViewModel>());
-            Assert.NotNull(locator.Update);
-            Assert.NotNull(locator.IfcCompare3d);
-            Assert.NotNull(locator.Main);
             // Each import window gets a fresh item.
             Assert.NotSame(locator.Import, locator.Import);
         }
 
         [Fact]
-        public void Error_report_is_false_when_sending_fails()
+        public void Error_report_reaches_the_report_server_and_is_false_when_it_cannot()
         {
             _ = TestEnvironment.Locator;
-            // A loopback port that refuses, so the report never leaves this machine.
+            // A free loopback port, so the report never leaves this machine.
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             SimpleIoc.Default.Unregister<RavenClient>();
             SimpleIoc.Default.Register(() => new RavenClient($"http://key@127.0.0.1:{port}/1"));
+            var logger = LogManager.GetLogger(nameof(StartTests));
             try
             {
-                Assert.False(LogManager.GetLogger(nameof(StartTests)).LogExceptionSentry(new InvalidOperationException("test report")));
+                // Nothing listens yet: the port refuses.
+                Assert.False(logger.LogExceptionSentry(new InvalidOperationException("test report")));
+                using (var server = new HttpListener())
+                {
+                    server.Prefixes.Add($"http://127.0.0.1:{port}/");
+                    server.Start();
+                    var received = Task.Run(() =>
+                    {
+                        var context = server.GetContext();
+                        var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        context.Response.Close();
+                        return body;
+                    });
+
+                    Assert.True(logger.LogExceptionSentry(new InvalidOperationException("test report")));
+                    Assert.True(received.Wait(10000));
+                    Assert.Contains("System.InvalidOperationException", received.Result);
+                    Assert.Contains("test report", received.Result);
+                }
             }
             finally
             {
