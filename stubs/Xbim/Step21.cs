@@ -186,16 +186,19 @@ namespace Xbim.IO.Step21
         }
 
         /// <summary>
-        /// Decodes the STEP string escapes (\\, \S\, \X\hh, \X2\...\X0\, \X4\...\X0\, \P.\ ignored). Text that came in
-        /// as raw UTF-8 bytes (not allowed by the standard, but common) is decoded as UTF-8.
+        /// Decodes the STEP string escapes (\\, \S\, \X\hh, \X2\...\X0\, \X4\...\X0\, \P.\ ignored). Unescaped text that
+        /// came in as raw UTF-8 bytes (not allowed by the standard, but common) is decoded as UTF-8.
         /// </summary>
         public static string DecodeString(string s)
         {
             if (s.IndexOf('\\') < 0) { return RawToText(s); }
             var sb = new StringBuilder();
+            var raw = new StringBuilder();
             for (int i = 0; i < s.Length; i++)
             {
-                if (s[i] != '\\' || i + 1 >= s.Length) { sb.Append(s[i]); continue; }
+                if (s[i] != '\\' || i + 1 >= s.Length) { raw.Append(s[i]); continue; }
+                sb.Append(RawToText(raw.ToString()));
+                raw.Clear();
                 char k = char.ToUpperInvariant(s[i + 1]);
                 if (k == '\\') { sb.Append('\\'); i++; }
                 else if (k == 'S' && i + 3 < s.Length && s[i + 2] == '\\') { sb.Append((char)(s[i + 3] + 128)); i += 3; }
@@ -210,13 +213,14 @@ namespace Xbim.IO.Step21
                     if (end < 0) { sb.Append(s[i]); continue; }
                     for (int j = i + 4; j + width <= end; j += width)
                     {
-                        sb.Append(char.ConvertFromUtf32(int.Parse(s.Substring(j, width), NumberStyles.HexNumber)));
+                        int unit = int.Parse(s.Substring(j, width), NumberStyles.HexNumber);
+                        sb.Append(width == 4 ? ((char)unit).ToString() : char.ConvertFromUtf32(unit));
                     }
                     i = end + 3;
                 }
                 else { sb.Append(s[i]); }
             }
-            return RawToText(sb.ToString());
+            return sb.Append(RawToText(raw.ToString())).ToString();
         }
 
         private static string RawToText(string s)
