@@ -4,6 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using Xbim.Common.Metadata;
 using Xbim.Common.Step21;
 using Xbim.Ifc.Entities;
@@ -164,12 +166,24 @@ IfcConversionBasedUnit: IfcConversionBasedUnitWithOffset";
             {
                 if (types.TryGetValue(name, out var made)) { return made; }
                 var super = supers[name] == null ? null : Make(supers[name]);
-                var type = new ExpressType(name, classes.TryGetValue(name, out Type t) ? t : super?.Type ?? typeof(Entity), super);
+                var type = new ExpressType(name, classes.TryGetValue(name, out Type t) ? t : Subclass(ns + name, super?.Type ?? typeof(Entity)), super);
                 metadata.Add(types[name] = type);
                 return type;
             }
             order.ForEach(n => Make(n));
             return metadata;
+        }
+
+        private static readonly ModuleBuilder Module = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("Xbim.MadeTypes"), AssemblyBuilderAccess.Run).DefineDynamicModule("Xbim.MadeTypes");
+        private static readonly Dictionary<string, Type> Made = new Dictionary<string, Type>();
+
+        /// <summary>The class of an express type without one of its own: a subclass of its supertype's class, made once per name.</summary>
+        private static Type Subclass(string fullName, Type parent)
+        {
+            lock (Made)
+            {
+                return Made.TryGetValue(fullName, out var made) ? made : Made[fullName] = Module.DefineType(fullName, TypeAttributes.Public, parent).CreateType();
+            }
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stands in for the xBIM library's per-schema entity classes (Xbim.Ifc2x3.* and Xbim.Ifc4.*); written from the
 // callers in this project. Thin classes over Xbim.Ifc.Entities, so that an entity's class names its schema. Express
-// types without a class of their own use the class of their nearest supertype that has one (see SchemaTable).
+// types without a class of their own get a subclass of their supertype's class, made by SchemaTable.
 using Xbim.Ifc.Entities;
 using Xbim.Ifc4.Interfaces;
 
