@@ -26,10 +26,10 @@ namespace RazorEngine.Templating
             RootType = rootType ?? throw new ArgumentNullException(nameof(rootType));
         }
 
-        public Type RootType { get; }
+        internal Type RootType { get; }
 
         /// <summary>Returns the template text of name, tried as given and with ".cshtml" appended.</summary>
-        public string Resolve(string name)
+        internal string Resolve(string name)
         {
             var assembly = RootType.Assembly;
             var baseName = string.IsNullOrEmpty(RootType.Namespace) ? name : RootType.Namespace + "." + name;

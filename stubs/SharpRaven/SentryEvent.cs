@@ -11,6 +11,6 @@ namespace SharpRaven.Data
             Exception = exception ?? throw new ArgumentNullException(nameof(exception));
         }
 
-        public Exception Exception { get; }
+        internal Exception Exception { get; }
     }
 }

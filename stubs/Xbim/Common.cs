@@ -2,7 +2,6 @@
 // Xbim.Common.Federation, Xbim.IO, Xbim.IO.Esent, Xbim.Ifc.ViewModels); written from the callers in this project.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Xbim.Common.Metadata;
 
 namespace Xbim.Common
@@ -18,8 +17,6 @@ namespace Xbim.Common
 
     public interface IModel
     {
-        IEntityCollection Instances { get; }
-        ExpressMetaData Metadata { get; }
         IGeometryStore GeometryStore { get; }
     }
 
@@ -28,8 +25,6 @@ namespace Xbim.Common
         IEnumerable<T> OfType<T>();
         /// <summary>Instances of exactly the named express type, without its subtypes.</summary>
         IEnumerable<IPersistEntity> OfType(string typeName, bool activate);
-        IPersistEntity this[int label] { get; }
-        int Count { get; }
     }
 
     /// <summary>One attribute value of a STEP record, handed to IIfcValue.Parse.</summary>
@@ -75,12 +70,6 @@ namespace Xbim.Common.Metadata
         internal void Add(ExpressType type) => byName[type.Name] = type;
 
         public ExpressType ExpressType(string name) => name != null && byName.TryGetValue(name, out var t) ? t : null;
-
-        /// <summary>The express type a class stands for (several express types may share a class; the one named like it wins).</summary>
-        public ExpressType ExpressType(Type type) =>
-            ExpressType(type.Name) is ExpressType t && t.Type == type ? t : byName.Values.FirstOrDefault(t2 => t2.Type == type);
-
-        public IEnumerable<ExpressType> Types() => byName.Values;
     }
 }
 
@@ -98,10 +87,6 @@ namespace Xbim.Common.Federation
 {
     public interface IReferencedModel
     {
-        string Identifier { get; }
-        string Name { get; }
-        string OwningOrganisation { get; }
-        string Role { get; }
         IModel Model { get; }
     }
 }
@@ -110,13 +95,11 @@ namespace Xbim.IO
 {
     public enum XbimStoreType
     {
-        InMemoryModel,
         EsentDatabase
     }
 
     public enum IfcStorageType
     {
-        Ifc,
         IfcZip,
         Xbim
     }
@@ -126,9 +109,7 @@ namespace Xbim.IO.Esent
 {
     public enum XbimDBAccess
     {
-        Read,
-        ReadWrite,
-        Exclusive
+        ReadWrite
     }
 }
 

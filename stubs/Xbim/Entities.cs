@@ -80,14 +80,14 @@ namespace Xbim.Ifc.Entities
         public IIfcSpatialElement IsContainedIn => containedIn;
     }
 
-    public abstract class Element : Product, IIfcElement { }
-    public abstract class BuildingElement : Element, IIfcBuildingElement { }
+    public abstract class Element : Product { }
+    public abstract class BuildingElement : Element { }
     public abstract class Slab : BuildingElement, IIfcSlab { }
-    public abstract class Wall : BuildingElement, IIfcWall { }
+    public abstract class Wall : BuildingElement { }
     public abstract class WallStandardCase : Wall, IIfcWallStandardCase { }
     public abstract class Roof : BuildingElement, IIfcRoof { }
     public abstract class Covering : BuildingElement, IIfcCovering { }
-    public abstract class BuildingElementProxy : BuildingElement, IIfcBuildingElementProxy { }
+    public abstract class BuildingElementProxy : BuildingElement { }
 
     public abstract class Window : BuildingElement, IIfcWindow
     {
@@ -95,11 +95,7 @@ namespace Xbim.Ifc.Entities
         public IfcPositiveLengthMeasure? OverallWidth => Number(9);
     }
 
-    public abstract class Door : BuildingElement, IIfcDoor
-    {
-        public IfcPositiveLengthMeasure? OverallHeight => Number(8);
-        public IfcPositiveLengthMeasure? OverallWidth => Number(9);
-    }
+    public abstract class Door : BuildingElement, IIfcDoor { }
 
     public abstract class SpatialElement : Product, IIfcSpatialElement
     {
@@ -108,19 +104,17 @@ namespace Xbim.Ifc.Entities
         public IEnumerable<IIfcRelContainedInSpatialStructure> ContainsElements => Of(containsElements);
     }
 
-    public abstract class SpatialStructureElement : SpatialElement, IIfcSpatialStructureElement { }
-    public abstract class Site : SpatialStructureElement, IIfcSite { }
-    public abstract class Building : SpatialStructureElement, IIfcBuilding { }
+    public abstract class SpatialStructureElement : SpatialElement { }
+    public abstract class Site : SpatialStructureElement { }
+    public abstract class Building : SpatialStructureElement { }
     public abstract class BuildingStorey : SpatialStructureElement, IIfcBuildingStorey { }
-    public abstract class Space : SpatialStructureElement, IIfcSpace { }
+    public abstract class Space : SpatialStructureElement { }
 
     public abstract class Project : ObjectDefinition, IIfcProject
     {
         public IfcLabel? ObjectType => Text(4) is string s ? s : (IfcLabel?)null;
         public IEnumerable<IIfcRelDefinesByProperties> IsDefinedBy => Of(isDefinedBy);
         public IEnumerable<IIfcRelDefinesByType> IsTypedBy => Of(isTypedBy);
-        public IfcLabel? LongName => Text(5) is string s ? s : (IfcLabel?)null;
-        public IIfcUnitAssignment UnitsInContext => Ref<IIfcUnitAssignment>(8);
     }
 
     public abstract class TypeObject : ObjectDefinition, IIfcTypeObject
@@ -128,11 +122,11 @@ namespace Xbim.Ifc.Entities
         public IEnumerable<IIfcPropertySetDefinition> HasPropertySets => Refs<IIfcPropertySetDefinition>(5);
     }
 
-    public abstract class Relationship : Root, IIfcRelationship { }
+    public abstract class Relationship : Root { }
 
     public abstract class RelAggregates : Relationship, IIfcRelAggregates
     {
-        public IIfcObjectDefinition RelatingObject => Ref<IIfcObjectDefinition>(4);
+        internal IIfcObjectDefinition RelatingObject => Ref<IIfcObjectDefinition>(4);
         public IEnumerable<IIfcObjectDefinition> RelatedObjects => Refs<IIfcObjectDefinition>(5);
 
         internal override void Link()
@@ -145,7 +139,7 @@ namespace Xbim.Ifc.Entities
     public abstract class RelContainedInSpatialStructure : Relationship, IIfcRelContainedInSpatialStructure
     {
         public IEnumerable<IIfcProduct> RelatedElements => Refs<IIfcProduct>(4);
-        public IIfcSpatialElement RelatingStructure => Ref<IIfcSpatialElement>(5);
+        internal IIfcSpatialElement RelatingStructure => Ref<IIfcSpatialElement>(5);
 
         internal override void Link()
         {
@@ -157,7 +151,7 @@ namespace Xbim.Ifc.Entities
 
     public abstract class RelDefinesByProperties : Relationship, IIfcRelDefinesByProperties
     {
-        public IEnumerable<IIfcObjectDefinition> RelatedObjects => Refs<IIfcObjectDefinition>(4);
+        internal IEnumerable<IIfcObjectDefinition> RelatedObjects => Refs<IIfcObjectDefinition>(4);
 
         /// <summary>One property set definition, or (IFC4) an IfcPropertySetDefinitionSet of several.</summary>
         public IIfcPropertySetDefinitionSelect RelatingPropertyDefinition =>
@@ -177,7 +171,7 @@ namespace Xbim.Ifc.Entities
 
     public abstract class RelDefinesByType : Relationship, IIfcRelDefinesByType
     {
-        public IEnumerable<IIfcObject> RelatedObjects => Refs<IIfcObject>(4);
+        internal IEnumerable<IIfcObject> RelatedObjects => Refs<IIfcObject>(4);
         public IIfcTypeObject RelatingType => Ref<IIfcTypeObject>(5);
 
         internal override void Link()
@@ -188,7 +182,7 @@ namespace Xbim.Ifc.Entities
 
     public abstract class RelAssociates : Relationship, IIfcRelAssociates
     {
-        public IEnumerable<IIfcDefinitionSelect> RelatedObjects => Refs<IIfcDefinitionSelect>(4);
+        internal IEnumerable<ObjectDefinition> RelatedObjects => Refs<ObjectDefinition>(4);
 
         internal override void Link()
         {
@@ -219,7 +213,6 @@ namespace Xbim.Ifc.Entities
     public abstract class Property : Entity, IIfcProperty
     {
         public IfcIdentifier Name => Text(0);
-        public IfcText? Description => Text(1) is string s ? s : (IfcText?)null;
     }
 
     public abstract class PropertySingleValue : Property, IIfcPropertySingleValue
@@ -230,10 +223,9 @@ namespace Xbim.Ifc.Entities
     public abstract class PhysicalQuantity : Entity, IIfcPhysicalQuantity
     {
         public IfcLabel Name => Text(0);
-        public IfcText? Description => Text(1) is string s ? s : (IfcText?)null;
     }
 
-    public abstract class PhysicalSimpleQuantity : PhysicalQuantity, IIfcPhysicalSimpleQuantity { }
+    public abstract class PhysicalSimpleQuantity : PhysicalQuantity { }
     public abstract class QuantityArea : PhysicalSimpleQuantity, IIfcQuantityArea { public IfcAreaMeasure AreaValue => Number(3) ?? 0; }
     public abstract class QuantityLength : PhysicalSimpleQuantity, IIfcQuantityLength { public IfcLengthMeasure LengthValue => Number(3) ?? 0; }
     public abstract class QuantityVolume : PhysicalSimpleQuantity, IIfcQuantityVolume { public IfcVolumeMeasure VolumeValue => Number(3) ?? 0; }
@@ -270,7 +262,7 @@ namespace Xbim.Ifc.Entities
         public IIfcMaterialLayerSet ForLayerSet => Ref<IIfcMaterialLayerSet>(0);
     }
 
-    public abstract class Unit : Entity, IIfcUnit { }
+    public abstract class Unit : Entity { }
 
     public abstract class UnitAssignment : Entity, IIfcUnitAssignment
     {
@@ -280,7 +272,7 @@ namespace Xbim.Ifc.Entities
             ["DECI"] = 1e-1, ["CENTI"] = 1e-2, ["MILLI"] = 1e-3, ["MICRO"] = 1e-6, ["NANO"] = 1e-9, ["PICO"] = 1e-12, ["FEMTO"] = 1e-15, ["ATTO"] = 1e-18
         };
 
-        public IEnumerable<IIfcUnit> Units => Refs<IIfcUnit>(0);
+        private IEnumerable<Unit> Units => Refs<Unit>(0);
 
         /// <summary>Metres per model length unit: 0.001 for millimetres, 0.3048 for feet; 1 when no length unit is given.</summary>
         public double LengthUnitPower => Units.OfType<Entity>().Where(u => u.Enum(1) == "LENGTHUNIT").Select(Power).FirstOrDefault(p => p != 0) is double p && p != 0 ? p : 1;

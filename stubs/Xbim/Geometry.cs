@@ -17,10 +17,6 @@ namespace Xbim.Common.Geometry
         public XbimVector3D(double x, double y, double z) { X = x; Y = y; Z = z; }
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double DotProduct(XbimVector3D v) => X * v.X + Y * v.Y + Z * v.Z;
-        public XbimVector3D CrossProduct(XbimVector3D v) => new XbimVector3D(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
-        public static XbimVector3D operator +(XbimVector3D a, XbimVector3D b) => new XbimVector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static XbimVector3D operator -(XbimVector3D a, XbimVector3D b) => new XbimVector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static XbimVector3D operator *(XbimVector3D a, double f) => new XbimVector3D(a.X * f, a.Y * f, a.Z * f);
     }
 
     public struct XbimPoint3D
@@ -28,7 +24,6 @@ namespace Xbim.Common.Geometry
         public double X, Y, Z;
         public XbimPoint3D(double x, double y, double z) { X = x; Y = y; Z = z; }
         public static XbimVector3D operator -(XbimPoint3D a, XbimPoint3D b) => new XbimVector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-        public static XbimPoint3D operator +(XbimPoint3D a, XbimVector3D b) => new XbimPoint3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     }
 
     public class XbimFaceTriangulation
@@ -48,13 +43,10 @@ namespace Xbim.Common.Geometry
 
     public class XbimShapeInstance
     {
-        public int IfcProductLabel { get; set; }
-        public int ShapeGeometryLabel { get; set; }
     }
 
     public interface IXbimShapeGeometryData
     {
-        int ShapeLabel { get; }
         byte[] ShapeData { get; }
     }
 }
@@ -115,6 +107,6 @@ namespace Xbim.ModelGeometry.Scene
         public IEnumerable<XbimShapeInstance> ShapeInstancesOf(IIfcProduct product) => Enumerable.Empty<XbimShapeInstance>();
 
         public IXbimShapeGeometryData ShapeGeometry(XbimShapeInstance shape) =>
-            throw new KeyNotFoundException("No shape geometry #" + shape.ShapeGeometryLabel + " (no geometry engine)");
+            throw new KeyNotFoundException("No shape geometry (no geometry engine)");
     }
 }

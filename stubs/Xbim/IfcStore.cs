@@ -20,11 +20,9 @@ using Xbim.IO.Step21;
 
 namespace Xbim.Ifc
 {
-    /// <summary>Who edits a model; written into the header of files this replacement creates.</summary>
+    /// <summary>Who edits a model; the program passes none.</summary>
     public class XbimEditorCredentials
     {
-        public string ApplicationFullName { get; set; }
-        public string EditorsOrganisationName { get; set; }
     }
 
     public class IfcStore : IModel, IDisposable
@@ -56,15 +54,14 @@ namespace Xbim.Ifc
             var store = new IfcStore(ifcVersion);
             var schema = ifcVersion == IfcSchemaVersion.Ifc2X3 ? "IFC2X3" : "IFC4";
             store.header.Add("FILE_DESCRIPTION(('ViewDefinition [CoordinationView]'),'2;1')");
-            store.header.Add(string.Format(CultureInfo.InvariantCulture, "FILE_NAME('','{0:yyyy-MM-ddTHH:mm:ss}',(''),('{1}'),'','{2}','')",
-                DateTime.Now, Escape(editorDetails?.EditorsOrganisationName), Escape(editorDetails?.ApplicationFullName)));
+            store.header.Add(string.Format(CultureInfo.InvariantCulture, "FILE_NAME('','{0:yyyy-MM-ddTHH:mm:ss}',(''),(''),'','','')", DateTime.Now));
             store.header.Add("FILE_SCHEMA(('" + schema + "'))");
             return store;
         }
 
         /// <summary>Reads a .ifc, .ifczip or .xbim file; progress (percent, "Parsing Ifc") goes to progDelegate.</summary>
         public static IfcStore Open(string path, XbimEditorCredentials editorDetails = null, double? ifcDatabaseSizeThreshHold = null,
-            ReportProgressDelegate progDelegate = null, XbimDBAccess accessMode = XbimDBAccess.Read, int codePageOverride = -1)
+            ReportProgressDelegate progDelegate = null, XbimDBAccess accessMode = XbimDBAccess.ReadWrite, int codePageOverride = -1)
         {
             var extension = Path.GetExtension(path).ToLowerInvariant();
             if (extension != ".ifc" && extension != ".ifczip" && extension != ".xbim")
@@ -151,14 +148,13 @@ namespace Xbim.Ifc
         internal void SetGeometryBuilt() => geometry.IsEmpty = false;
 
         /// <summary>
-        /// Writes the model as STEP text: IfcZip into a zip holding one .ifc, Xbim and Ifc as plain text. The file
+        /// Writes the model as STEP text: IfcZip into a zip holding one .ifc, Xbim as plain text. The file
         /// gets the extension of its format (for example "model.tmp" saved as IfcZip becomes "model.ifczip").
         /// </summary>
         public void SaveAs(string fileName, IfcStorageType? format = null, ReportProgressDelegate progDelegate = null)
         {
-            var storage = format ?? (Path.GetExtension(fileName).ToLowerInvariant() == ".ifczip" ? IfcStorageType.IfcZip
-                : Path.GetExtension(fileName).ToLowerInvariant() == ".xbim" ? IfcStorageType.Xbim : IfcStorageType.Ifc);
-            var path = Path.ChangeExtension(fileName, storage == IfcStorageType.IfcZip ? ".ifczip" : storage == IfcStorageType.Xbim ? ".xbim" : ".ifc");
+            var storage = format ?? (Path.GetExtension(fileName).ToLowerInvariant() == ".ifczip" ? IfcStorageType.IfcZip : IfcStorageType.Xbim);
+            var path = Path.ChangeExtension(fileName, storage == IfcStorageType.IfcZip ? ".ifczip" : ".xbim");
             using (var file = File.Create(path))
             {
                 if (storage != IfcStorageType.IfcZip)
@@ -201,7 +197,7 @@ namespace Xbim.Ifc
         /// <summary>Opens another model file as a reference of this one (a federation).</summary>
         public IReferencedModel AddModelReference(string refModelPath, string organisationName, string organisationRole)
         {
-            var reference = new XbimReferencedModel(refModelPath, organisationName, organisationRole, Open(refModelPath));
+            var reference = new XbimReferencedModel(Open(refModelPath));
             referencedModels.Add(reference);
             return reference;
         }
@@ -218,8 +214,6 @@ namespace Xbim.Ifc
 
         public void Dispose() => Close();
 
-        private static string Escape(string text) => (text ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''");
-
         private class GeometryState : IGeometryStore
         {
             public bool IsEmpty { get; set; } = true;
@@ -227,19 +221,11 @@ namespace Xbim.Ifc
 
         private class XbimReferencedModel : IReferencedModel
         {
-            public XbimReferencedModel(string path, string organisation, string role, IModel model)
+            public XbimReferencedModel(IModel model)
             {
-                Identifier = path;
-                Name = Path.GetFileName(path);
-                OwningOrganisation = organisation;
-                Role = role;
                 Model = model;
             }
 
-            public string Identifier { get; }
-            public string Name { get; }
-            public string OwningOrganisation { get; }
-            public string Role { get; }
             public IModel Model { get; }
         }
 
@@ -265,7 +251,6 @@ namespace Xbim.Ifc
                 byLabel.Clear();
             }
 
-            public IPersistEntity this[int label] => Get(label);
             public int Count => list.Count;
             public IEnumerable<T> OfType<T>() => list.OfType<T>();
             public IEnumerable<IPersistEntity> OfType(string typeName, bool activate) =>

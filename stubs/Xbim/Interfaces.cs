@@ -15,8 +15,6 @@ namespace Xbim.Ifc4.Interfaces
         void Parse(int propIndex, IPropertyValue value, int[] nested);
     }
 
-    public interface IIfcDefinitionSelect : IPersistEntity { }
-
     public interface IIfcRoot : IPersistEntity
     {
         IfcGloballyUniqueId GlobalId { get; }
@@ -24,7 +22,7 @@ namespace Xbim.Ifc4.Interfaces
         IfcText? Description { get; }
     }
 
-    public interface IIfcObjectDefinition : IIfcRoot, IIfcDefinitionSelect
+    public interface IIfcObjectDefinition : IIfcRoot
     {
         IEnumerable<IIfcRelAggregates> IsDecomposedBy { get; }
         IEnumerable<IIfcRelAggregates> Decomposes { get; }
@@ -44,26 +42,18 @@ namespace Xbim.Ifc4.Interfaces
         IIfcSpatialElement IsContainedIn { get; }
     }
 
-    public interface IIfcElement : IIfcProduct { }
-    public interface IIfcBuildingElement : IIfcElement { }
-    public interface IIfcSlab : IIfcBuildingElement { }
-    public interface IIfcWall : IIfcBuildingElement { }
-    public interface IIfcWallStandardCase : IIfcWall { }
-    public interface IIfcRoof : IIfcBuildingElement { }
-    public interface IIfcCovering : IIfcBuildingElement { }
-    public interface IIfcBuildingElementProxy : IIfcBuildingElement { }
+    public interface IIfcSlab : IIfcProduct { }
+    public interface IIfcWallStandardCase : IIfcProduct { }
+    public interface IIfcRoof : IIfcProduct { }
+    public interface IIfcCovering : IIfcProduct { }
 
-    public interface IIfcWindow : IIfcBuildingElement
+    public interface IIfcWindow : IIfcProduct
     {
         IfcPositiveLengthMeasure? OverallHeight { get; }
         IfcPositiveLengthMeasure? OverallWidth { get; }
     }
 
-    public interface IIfcDoor : IIfcBuildingElement
-    {
-        IfcPositiveLengthMeasure? OverallHeight { get; }
-        IfcPositiveLengthMeasure? OverallWidth { get; }
-    }
+    public interface IIfcDoor : IIfcProduct { }
 
     public interface IIfcSpatialElement : IIfcProduct
     {
@@ -71,53 +61,36 @@ namespace Xbim.Ifc4.Interfaces
         IEnumerable<IIfcRelContainedInSpatialStructure> ContainsElements { get; }
     }
 
-    public interface IIfcSpatialStructureElement : IIfcSpatialElement { }
-    public interface IIfcSite : IIfcSpatialStructureElement { }
-    public interface IIfcBuilding : IIfcSpatialStructureElement { }
-    public interface IIfcBuildingStorey : IIfcSpatialStructureElement { }
-    public interface IIfcSpace : IIfcSpatialStructureElement { }
+    public interface IIfcBuildingStorey : IIfcSpatialElement { }
 
-    public interface IIfcProject : IIfcObjectDefinition
-    {
-        IfcLabel? LongName { get; }
-        IIfcUnitAssignment UnitsInContext { get; }
-    }
+    public interface IIfcProject : IIfcObjectDefinition { }
 
     public interface IIfcTypeObject : IIfcObjectDefinition
     {
         IEnumerable<IIfcPropertySetDefinition> HasPropertySets { get; }
     }
 
-    public interface IIfcRelationship : IIfcRoot { }
-
-    public interface IIfcRelAggregates : IIfcRelationship
+    public interface IIfcRelAggregates : IIfcRoot
     {
-        IIfcObjectDefinition RelatingObject { get; }
         IEnumerable<IIfcObjectDefinition> RelatedObjects { get; }
     }
 
-    public interface IIfcRelContainedInSpatialStructure : IIfcRelationship
+    public interface IIfcRelContainedInSpatialStructure : IIfcRoot
     {
         IEnumerable<IIfcProduct> RelatedElements { get; }
-        IIfcSpatialElement RelatingStructure { get; }
     }
 
-    public interface IIfcRelDefinesByProperties : IIfcRelationship
+    public interface IIfcRelDefinesByProperties : IIfcRoot
     {
-        IEnumerable<IIfcObjectDefinition> RelatedObjects { get; }
         IIfcPropertySetDefinitionSelect RelatingPropertyDefinition { get; }
     }
 
-    public interface IIfcRelDefinesByType : IIfcRelationship
+    public interface IIfcRelDefinesByType : IIfcRoot
     {
-        IEnumerable<IIfcObject> RelatedObjects { get; }
         IIfcTypeObject RelatingType { get; }
     }
 
-    public interface IIfcRelAssociates : IIfcRelationship
-    {
-        IEnumerable<IIfcDefinitionSelect> RelatedObjects { get; }
-    }
+    public interface IIfcRelAssociates : IIfcRoot { }
 
     public interface IIfcRelAssociatesMaterial : IIfcRelAssociates
     {
@@ -129,7 +102,7 @@ namespace Xbim.Ifc4.Interfaces
         IEnumerable<IIfcPropertySetDefinition> PropertySetDefinitions { get; }
     }
 
-    public interface IIfcPropertySetDefinition : IIfcRoot, IIfcPropertySetDefinitionSelect, IIfcDefinitionSelect { }
+    public interface IIfcPropertySetDefinition : IIfcRoot, IIfcPropertySetDefinitionSelect { }
 
     public interface IIfcPropertySet : IIfcPropertySetDefinition
     {
@@ -144,7 +117,6 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcProperty : IPersistEntity
     {
         IfcIdentifier Name { get; }
-        IfcText? Description { get; }
     }
 
     public interface IIfcPropertySingleValue : IIfcProperty
@@ -155,15 +127,13 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcPhysicalQuantity : IPersistEntity
     {
         IfcLabel Name { get; }
-        IfcText? Description { get; }
     }
 
-    public interface IIfcPhysicalSimpleQuantity : IIfcPhysicalQuantity { }
-    public interface IIfcQuantityArea : IIfcPhysicalSimpleQuantity { IfcAreaMeasure AreaValue { get; } }
-    public interface IIfcQuantityLength : IIfcPhysicalSimpleQuantity { IfcLengthMeasure LengthValue { get; } }
-    public interface IIfcQuantityVolume : IIfcPhysicalSimpleQuantity { IfcVolumeMeasure VolumeValue { get; } }
-    public interface IIfcQuantityCount : IIfcPhysicalSimpleQuantity { IfcCountMeasure CountValue { get; } }
-    public interface IIfcQuantityWeight : IIfcPhysicalSimpleQuantity { IfcMassMeasure WeightValue { get; } }
+    public interface IIfcQuantityArea : IIfcPhysicalQuantity { IfcAreaMeasure AreaValue { get; } }
+    public interface IIfcQuantityLength : IIfcPhysicalQuantity { IfcLengthMeasure LengthValue { get; } }
+    public interface IIfcQuantityVolume : IIfcPhysicalQuantity { IfcVolumeMeasure VolumeValue { get; } }
+    public interface IIfcQuantityCount : IIfcPhysicalQuantity { IfcCountMeasure CountValue { get; } }
+    public interface IIfcQuantityWeight : IIfcPhysicalQuantity { IfcMassMeasure WeightValue { get; } }
 
     public interface IIfcMaterialSelect : IPersistEntity { }
 
@@ -194,10 +164,5 @@ namespace Xbim.Ifc4.Interfaces
         IIfcMaterialLayerSet ForLayerSet { get; }
     }
 
-    public interface IIfcUnit : IPersistEntity { }
-
-    public interface IIfcUnitAssignment : IPersistEntity
-    {
-        IEnumerable<IIfcUnit> Units { get; }
-    }
+    public interface IIfcUnitAssignment : IPersistEntity { }
 }

@@ -70,95 +70,11 @@ namespace Xbim.Ifc4.MeasureResource
         public static implicit operator IfcReal(double v) => new IfcReal(v); public static implicit operator double(IfcReal v) => v.value;
     }
 
-    public struct IfcPlaneAngleMeasure : IIfcValue
-    {
-        private double value; public IfcPlaneAngleMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcPlaneAngleMeasure(double v) => new IfcPlaneAngleMeasure(v); public static implicit operator double(IfcPlaneAngleMeasure v) => v.value;
-    }
-
-    public struct IfcRatioMeasure : IIfcValue
-    {
-        private double value; public IfcRatioMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcRatioMeasure(double v) => new IfcRatioMeasure(v); public static implicit operator double(IfcRatioMeasure v) => v.value;
-    }
-
-    public struct IfcPositiveRatioMeasure : IIfcValue
-    {
-        private double value; public IfcPositiveRatioMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcPositiveRatioMeasure(double v) => new IfcPositiveRatioMeasure(v); public static implicit operator double(IfcPositiveRatioMeasure v) => v.value;
-    }
-
-    public struct IfcNormalisedRatioMeasure : IIfcValue
-    {
-        private double value; public IfcNormalisedRatioMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcNormalisedRatioMeasure(double v) => new IfcNormalisedRatioMeasure(v); public static implicit operator double(IfcNormalisedRatioMeasure v) => v.value;
-    }
-
-    public struct IfcThermalTransmittanceMeasure : IIfcValue
-    {
-        private double value; public IfcThermalTransmittanceMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcThermalTransmittanceMeasure(double v) => new IfcThermalTransmittanceMeasure(v); public static implicit operator double(IfcThermalTransmittanceMeasure v) => v.value;
-    }
-
-    public struct IfcThermodynamicTemperatureMeasure : IIfcValue
-    {
-        private double value; public IfcThermodynamicTemperatureMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcThermodynamicTemperatureMeasure(double v) => new IfcThermodynamicTemperatureMeasure(v); public static implicit operator double(IfcThermodynamicTemperatureMeasure v) => v.value;
-    }
-
-    public struct IfcPowerMeasure : IIfcValue
-    {
-        private double value; public IfcPowerMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcPowerMeasure(double v) => new IfcPowerMeasure(v); public static implicit operator double(IfcPowerMeasure v) => v.value;
-    }
-
-    public struct IfcPressureMeasure : IIfcValue
-    {
-        private double value; public IfcPressureMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcPressureMeasure(double v) => new IfcPressureMeasure(v); public static implicit operator double(IfcPressureMeasure v) => v.value;
-    }
-
-    public struct IfcTimeMeasure : IIfcValue
-    {
-        private double value; public IfcTimeMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcTimeMeasure(double v) => new IfcTimeMeasure(v); public static implicit operator double(IfcTimeMeasure v) => v.value;
-    }
-
-    public struct IfcMassDensityMeasure : IIfcValue
-    {
-        private double value; public IfcMassDensityMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcMassDensityMeasure(double v) => new IfcMassDensityMeasure(v); public static implicit operator double(IfcMassDensityMeasure v) => v.value;
-    }
-
-    public struct IfcMonetaryMeasure : IIfcValue
-    {
-        private double value; public IfcMonetaryMeasure(double v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(double);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.D(v); public override string ToString() => V.S(value);
-        public static implicit operator IfcMonetaryMeasure(double v) => new IfcMonetaryMeasure(v); public static implicit operator double(IfcMonetaryMeasure v) => v.value;
-    }
-
     public struct IfcInteger : IIfcValue
     {
         private long value; public IfcInteger(long v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(long);
         public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.L(v); public override string ToString() => value.ToString(CultureInfo.InvariantCulture);
         public static implicit operator IfcInteger(long v) => new IfcInteger(v); public static implicit operator long(IfcInteger v) => v.value;
-    }
-
-    public struct IfcTimeStamp : IIfcValue
-    {
-        private long value; public IfcTimeStamp(long v) { value = v; } public object Value => value; public Type UnderlyingSystemType => typeof(long);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => value = V.L(v); public override string ToString() => value.ToString(CultureInfo.InvariantCulture);
-        public static implicit operator IfcTimeStamp(long v) => new IfcTimeStamp(v); public static implicit operator long(IfcTimeStamp v) => v.value;
     }
 
     public struct IfcBoolean : IIfcValue
@@ -194,20 +110,6 @@ namespace Xbim.Ifc4.MeasureResource
         public IfcText(string v) { Value = v; } public string Value { get; private set; } object IIfcValue.Value => Value; public Type UnderlyingSystemType => typeof(string);
         public void Parse(int propIndex, IPropertyValue v, int[] nested) => Value = v.Value as string; public override string ToString() => Value ?? string.Empty;
         public static implicit operator IfcText(string v) => new IfcText(v); public static implicit operator string(IfcText v) => v.Value;
-    }
-
-    public struct IfcDescriptiveMeasure : IIfcValue
-    {
-        public IfcDescriptiveMeasure(string v) { Value = v; } public string Value { get; private set; } object IIfcValue.Value => Value; public Type UnderlyingSystemType => typeof(string);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => Value = v.Value as string; public override string ToString() => Value ?? string.Empty;
-        public static implicit operator IfcDescriptiveMeasure(string v) => new IfcDescriptiveMeasure(v); public static implicit operator string(IfcDescriptiveMeasure v) => v.Value;
-    }
-
-    public struct IfcDateTime : IIfcValue
-    {
-        public IfcDateTime(string v) { Value = v; } public string Value { get; private set; } object IIfcValue.Value => Value; public Type UnderlyingSystemType => typeof(string);
-        public void Parse(int propIndex, IPropertyValue v, int[] nested) => Value = v.Value as string; public override string ToString() => Value ?? string.Empty;
-        public static implicit operator IfcDateTime(string v) => new IfcDateTime(v); public static implicit operator string(IfcDateTime v) => v.Value;
     }
 }
 

@@ -26,7 +26,7 @@ namespace Evvavan.Tests
         {
             var model = HouseWith("'East wall'", @"'East wall \X2\D83DDE00\X0\'");
 
-            var metadata = IfcMetadata.Create(model.Product<IIfcWall>(House.EastWall));
+            var metadata = IfcMetadata.Create(model.Product<IIfcProduct>(House.EastWall));
 
             Assert.Contains(new PropertyItem("", "Name", "East wall \U0001F600"), metadata.ObjectAttributes.Items);
         }

@@ -63,8 +63,8 @@ namespace Evvavan.Tests
             var v1 = TestEnvironment.OpenData("house-v1.ifc");
             var v2 = TestEnvironment.OpenData("house-v2.ifc");
 
-            var before = IfcMetadata.Create(v1.Product<IIfcWall>(globalId));
-            var after = IfcMetadata.Create(v2.Product<IIfcWall>(globalId));
+            var before = IfcMetadata.Create(v1.Product<IIfcProduct>(globalId));
+            var after = IfcMetadata.Create(v2.Product<IIfcProduct>(globalId));
 
             Assert.Equal(equal, before.Equals(after));
         }

@@ -207,7 +207,7 @@ namespace Evvavan.Tests
             projects.SetProject(project);
             try
             {
-                var remark = EvvavanProjectComment.Create(model.Product<IIfcWall>(House.SouthWall), "Check the fire rating", settings.UserId, settings.UserName);
+                var remark = EvvavanProjectComment.Create(model.Product<IIfcProduct>(House.SouthWall), "Check the fire rating", settings.UserId, settings.UserName);
                 projects.EditProject(p => p.Comments.Add(remark));
 
                 Assert.Equal((House.SouthWall, "South wall", "IfcWallStandardCase", settings.UserId), (remark.ItemGlobalId, remark.ItemName, remark.ItemType, remark.UserId));

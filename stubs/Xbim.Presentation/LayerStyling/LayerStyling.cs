@@ -4,10 +4,6 @@ namespace Xbim.Presentation.LayerStyling
 {
     public enum LayerStylerState
     {
-        /// <summary>
-        /// Labels that are no comparison result.
-        /// </summary>
-        Default = 0,
         Blue,
         Yellow,
         Green,
