@@ -4,6 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using Xbim.Common.Metadata;
 using Xbim.Common.Step21;
 using Xbim.Ifc.Entities;
@@ -21,6 +23,15 @@ IfcObject: IfcProduct IfcGroup IfcActor IfcControl IfcProcess IfcResource
 IfcGroup: IfcSystem IfcZone
 IfcProduct: IfcElement IfcAnnotation IfcGrid IfcPort IfcProxy
 IfcPort: IfcDistributionPort
+IfcProduct: IfcStructuralItem IfcStructuralActivity
+IfcStructuralItem: IfcStructuralConnection IfcStructuralMember
+IfcStructuralConnection: IfcStructuralCurveConnection IfcStructuralPointConnection IfcStructuralSurfaceConnection
+IfcStructuralMember: IfcStructuralCurveMember IfcStructuralSurfaceMember
+IfcStructuralCurveMember: IfcStructuralCurveMemberVarying
+IfcStructuralSurfaceMember: IfcStructuralSurfaceMemberVarying
+IfcStructuralActivity: IfcStructuralAction IfcStructuralReaction
+IfcStructuralAction: IfcStructuralPointAction
+IfcStructuralReaction: IfcStructuralPointReaction
 IfcElement: IfcBuildingElement IfcDistributionElement IfcElementAssembly IfcElementComponent IfcFeatureElement IfcFurnishingElement IfcTransportElement IfcVirtualElement
 IfcBuildingElement: IfcBeam IfcBuildingElementProxy IfcColumn IfcCovering IfcCurtainWall IfcDoor IfcFooting IfcMember IfcPile IfcPlate IfcRailing IfcRamp IfcRampFlight IfcRoof IfcSlab IfcStair IfcStairFlight IfcWall IfcWindow
 IfcWall: IfcWallStandardCase
@@ -60,6 +71,24 @@ IfcBuildingElementComponent: IfcBuildingElementPart IfcReinforcingElement
 IfcReinforcingElement: IfcReinforcingBar IfcReinforcingMesh IfcTendon IfcTendonAnchor
 IfcFeatureElementSubtraction: IfcEdgeFeature
 IfcTypeProduct: IfcDoorStyle IfcWindowStyle
+IfcElementType: IfcDistributionElementType
+IfcDistributionElementType: IfcDistributionControlElementType IfcDistributionFlowElementType
+IfcDistributionControlElementType: IfcActuatorType IfcAlarmType IfcControllerType IfcFlowInstrumentType IfcSensorType
+IfcDistributionFlowElementType: IfcDistributionChamberElementType IfcEnergyConversionDeviceType IfcFlowControllerType IfcFlowFittingType IfcFlowMovingDeviceType IfcFlowSegmentType IfcFlowStorageDeviceType IfcFlowTerminalType IfcFlowTreatmentDeviceType
+IfcEnergyConversionDeviceType: IfcAirToAirHeatRecoveryType IfcBoilerType IfcChillerType IfcCoilType IfcCondenserType IfcCooledBeamType IfcCoolingTowerType IfcElectricGeneratorType IfcElectricMotorType IfcEvaporativeCoolerType IfcEvaporatorType IfcHeatExchangerType IfcHumidifierType IfcMotorConnectionType IfcSpaceHeaterType IfcTransformerType IfcTubeBundleType IfcUnitaryEquipmentType
+IfcFlowControllerType: IfcAirTerminalBoxType IfcDamperType IfcElectricTimeControlType IfcFlowMeterType IfcProtectiveDeviceType IfcSwitchingDeviceType IfcValveType
+IfcFlowFittingType: IfcCableCarrierFittingType IfcDuctFittingType IfcJunctionBoxType IfcPipeFittingType
+IfcFlowMovingDeviceType: IfcCompressorType IfcFanType IfcPumpType
+IfcFlowSegmentType: IfcCableCarrierSegmentType IfcCableSegmentType IfcDuctSegmentType IfcPipeSegmentType
+IfcFlowStorageDeviceType: IfcElectricFlowStorageDeviceType IfcTankType
+IfcFlowTerminalType: IfcAirTerminalType IfcElectricApplianceType IfcElectricHeaterType IfcFireSuppressionTerminalType IfcGasTerminalType IfcLampType IfcLightFixtureType IfcOutletType IfcSanitaryTerminalType IfcStackTerminalType IfcWasteTerminalType
+IfcFlowTreatmentDeviceType: IfcDuctSilencerType IfcFilterType
+IfcStructuralAction: IfcStructuralLinearAction IfcStructuralPlanarAction
+IfcStructuralLinearAction: IfcStructuralLinearActionVarying
+IfcStructuralPlanarAction: IfcStructuralPlanarActionVarying
+IfcRelDefinesByProperties: IfcRelOverridesProperties
+IfcPropertySetDefinition: IfcDoorLiningProperties IfcDoorPanelProperties IfcEnergyProperties IfcFluidFlowProperties IfcPermeableCoveringProperties IfcReinforcementDefinitionProperties IfcServiceLifeFactor IfcSoundProperties IfcSoundValue IfcSpaceThermalLoadProperties IfcWindowLiningProperties IfcWindowPanelProperties
+IfcEnergyProperties: IfcElectricalBaseProperties
 IfcPropertySetDefinition: IfcElementQuantity";
 
         private const string Ifc4 = @"
@@ -98,6 +127,12 @@ IfcDistributionControlElement: IfcSensor IfcActuator IfcAlarm IfcController IfcF
 IfcTypeProduct: IfcDoorStyle IfcWindowStyle
 IfcBuildingElementType: IfcDoorType IfcWindowType IfcRoofType IfcStairType IfcRampType IfcRampFlightType IfcFootingType IfcPileType IfcShadingDeviceType IfcChimneyType
 IfcRelAssociates: IfcRelAssociatesConstraint
+IfcStructuralAction: IfcStructuralCurveAction IfcStructuralSurfaceAction
+IfcStructuralCurveAction: IfcStructuralLinearAction
+IfcStructuralSurfaceAction: IfcStructuralPlanarAction
+IfcStructuralReaction: IfcStructuralCurveReaction IfcStructuralSurfaceReaction
+IfcPropertySetDefinition: IfcPreDefinedPropertySet
+IfcPreDefinedPropertySet: IfcDoorLiningProperties IfcDoorPanelProperties IfcPermeableCoveringProperties IfcReinforcementDefinitionProperties IfcWindowLiningProperties IfcWindowPanelProperties
 IfcPropertySetDefinition: IfcQuantitySet
 IfcQuantitySet: IfcElementQuantity
 IfcPropertyAbstraction: IfcProperty
@@ -131,12 +166,24 @@ IfcConversionBasedUnit: IfcConversionBasedUnitWithOffset";
             {
                 if (types.TryGetValue(name, out var made)) { return made; }
                 var super = supers[name] == null ? null : Make(supers[name]);
-                var type = new ExpressType(name, classes.TryGetValue(name, out Type t) ? t : super?.Type ?? typeof(Entity), super);
+                var type = new ExpressType(name, classes.TryGetValue(name, out Type t) ? t : Subclass(ns + name, super?.Type ?? typeof(Entity)), super);
                 metadata.Add(types[name] = type);
                 return type;
             }
             order.ForEach(n => Make(n));
             return metadata;
+        }
+
+        private static readonly ModuleBuilder Module = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("Xbim.MadeTypes"), AssemblyBuilderAccess.Run).DefineDynamicModule("Xbim.MadeTypes");
+        private static readonly Dictionary<string, Type> Made = new Dictionary<string, Type>();
+
+        /// <summary>The class of an express type without one of its own: a subclass of its supertype's class, made once per name.</summary>
+        private static Type Subclass(string fullName, Type parent)
+        {
+            lock (Made)
+            {
+                return Made.TryGetValue(fullName, out var made) ? made : Made[fullName] = Module.DefineType(fullName, TypeAttributes.Public, parent).CreateType();
+            }
         }
     }
 }

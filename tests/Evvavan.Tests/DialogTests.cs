@@ -144,7 +144,7 @@ namespace Evvavan.Tests
         public void Hide_selected_element_sends_its_label_and_clears_the_selection()
         {
             var main = TestEnvironment.Locator.Main;
-            main.CurrentItem = TestEnvironment.OpenData("house-v1.ifc").Product<IIfcWall>(House.SouthWall);
+            main.CurrentItem = TestEnvironment.OpenData("house-v1.ifc").Product<IIfcProduct>(House.SouthWall);
             var label = main.CurrentItem.EntityLabel;
 
             var sent = Sent(() => main.HideSelectedElement.Execute(null));

@@ -99,7 +99,7 @@ namespace Evvavan.Tests
         [Fact]
         public void Metadata_of_a_wall_fills_each_tab()
         {
-            var metadata = IfcMetadata.Create(TestEnvironment.OpenData("house-v1.ifc").Product<IIfcWall>(House.SouthWall));
+            var metadata = IfcMetadata.Create(TestEnvironment.OpenData("house-v1.ifc").Product<IIfcProduct>(House.SouthWall));
 
             IEnumerable<(string, string, string)> Rows(PropertyItemContainer tab) => tab.Items.Select(i => (i.PropertySetName, i.Name, i.Value));
             Assert.Equal(new[] { ("", "Type", "IfcWallStandardCase"), ("", "GlobalId", House.SouthWall), ("", "Name", "South wall"), ("", "Description", ""), ("", "ObjectType", "") },
