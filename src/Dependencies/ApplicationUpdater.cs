@@ -100,7 +100,8 @@ namespace Evvavan.Dependencies
 
                     client.DownloadProgressChanged += (object s, DownloadProgressChangedEventArgs args) => this.OnDownloadProgress(args.ProgressPercentage);
 
-                    byte[] data = client.DownloadData(ApplicationInformation.DownloadUrl);
+                    // WebClient reports progress only for its asynchronous downloads.
+                    byte[] data = client.DownloadDataTaskAsync(ApplicationInformation.DownloadUrl).GetAwaiter().GetResult();
                     if (data != null)
                         File.WriteAllBytes(installer.FullName, data);
 

@@ -31,15 +31,15 @@ namespace Evvavan.Dependencies
         }
 
         /// <summary>
-        /// The geometry context and the unit power are built from the first model passed in and
-        /// then kept, so later calls with another model reuse them.
+        /// The geometry context and the unit power are built from the model passed in and kept
+        /// for later calls with the same model.
         /// </summary>
         public double GetArea(IIfcProduct product, IfcStore model)
         {
-            if (context == null)
+            if (context == null || context.Model != model)
             {
                 context = new Xbim3DModelContext(model, "model", null);
-             
+                power = 0;
             }
 
             // A power of zero means not yet computed; GetUnitPower never returns zero here unless
@@ -360,17 +360,17 @@ namespace Evvavan.Dependencies
                 {
                     var line1 = P1 - P2;
                     var line2 = P2 - P3;
-                    // Zero when two corners coincide, which throws rather than returning NaN from
-                    // Acos.
+                    // Zero when two corners coincide: such a triangle has no area.
                     var denominator = line1.Length * line2.Length;
                     if (denominator == 0)
                     {
-                        throw new DivideByZeroException();
+                        return 0;
                     }
 
                     // Half of |a||b| times the sine of the angle between the two edges; for a
-                    // right triangle with legs 3 and 4 this is 6.
-                    return 0.5 * denominator * Math.Sin(Math.Acos(line1.DotProduct(line2) / denominator));
+                    // right triangle with legs 3 and 4 this is 6. Rounding can take the cosine
+                    // just past 1, so it is kept within Acos's range.
+                    return 0.5 * denominator * Math.Sin(Math.Acos(Math.Max(-1, Math.Min(1, line1.DotProduct(line2) / denominator))));
                 }
             }
 

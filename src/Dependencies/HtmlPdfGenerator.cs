@@ -13,6 +13,7 @@ namespace Evvavan.Dependencies
     public class HtmlPdfGenerator : IHtmlPdfGenerator
     {
         private ILog logger;
+        private IRazorEngineService config;
 
         public HtmlPdfGenerator()
         {
@@ -28,10 +29,14 @@ namespace Evvavan.Dependencies
 
                 var asm = Assembly.GetExecutingAssembly();
                 var templatePath = $"Resources.Templates.{template}";
-                var ts = new TemplateServiceConfiguration();
-                ts.TemplateManager = new EmbeddedResourceTemplateManager(typeof(MainWindow));
-                ts.DisableTempFileLocking = true;
-                var config = RazorEngineService.Create(ts);
+                // One engine service serves every report, so each template is compiled once.
+                if (config == null)
+                {
+                    var ts = new TemplateServiceConfiguration();
+                    ts.TemplateManager = new EmbeddedResourceTemplateManager(typeof(MainWindow));
+                    ts.DisableTempFileLocking = true;
+                    config = RazorEngineService.Create(ts);
+                }
                 Engine.Razor = config;
 
                 var html = Engine.Razor.RunCompile(templatePath, null, model);

@@ -51,7 +51,7 @@ namespace Evvavan.Dependencies
         public List<IIfcProduct> GetFirstFloorElements(IfcStore model)
         {
             // The first storey is whichever the model lists first, not the lowest by elevation; a
-            // model with no storeys gives null here.
+            // model with no storeys gives null here, and then only contained elements are looked at.
             var firstStory = model.Instances.OfType<IIfcBuildingStorey>().FirstOrDefault();
             
             // first try to fetch slabs from the first floor
@@ -59,10 +59,9 @@ namespace Evvavan.Dependencies
                 .Where(s => s.IsContainedIn?.GlobalId == firstStory?.GlobalId).ToList();
             
             // fetch all slabs from the first story locations (edge cases)
-            if (slabs.Count == 0)
+            if (slabs.Count == 0 && firstStory != null)
             {
-                // If the model has no storey, firstStory is null and this line throws.
-                slabs = firstStory.Decomposes.SelectMany(s => s.RelatedObjects.OfType<IIfcSlab>()).ToList();
+                slabs = firstStory.IsDecomposedBy.SelectMany(s => s.RelatedObjects.OfType<IIfcSlab>()).ToList();
             }
 
             // fetch all covering elements from the first story (some models use lower amount of slabs and cover an area with covering areas)
@@ -72,10 +71,9 @@ namespace Evvavan.Dependencies
                     .Where(s => s.IsContainedIn?.GlobalId == firstStory?.GlobalId).ToList();
 
                 // fetch all coverings from the first story locations (edge cases)
-                if (coverings.Count == 0)
+                if (coverings.Count == 0 && firstStory != null)
                 {
-                    // Same null storey risk as the slab fallback above.
-                    coverings = firstStory.Decomposes.SelectMany(s => s.RelatedObjects.OfType<IIfcCovering>().ToList()).ToList();
+                    coverings = firstStory.IsDecomposedBy.SelectMany(s => s.RelatedObjects.OfType<IIfcCovering>().ToList()).ToList();
                 }
                 
                 return coverings.Cast<IIfcProduct>().ToList();
@@ -127,10 +125,9 @@ namespace Evvavan.Dependencies
 
         public List<IIfcProduct> GetAllFacadeElements(IfcStore model)
         {
-            // Only the standard-case wall type is selected, so walls of other IFC wall types are
-            // left out of the facade.
+            // Every wall counts, the standard-case walls of IFC2X3 among them.
             return model.Instances
-                .OfType<IIfcWallStandardCase>()
+                .OfType<IIfcWall>()
                 .Cast<IIfcProduct>()
                 .ToList();
         }

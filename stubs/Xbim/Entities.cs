@@ -83,8 +83,8 @@ namespace Xbim.Ifc.Entities
     public abstract class Element : Product { }
     public abstract class BuildingElement : Element { }
     public abstract class Slab : BuildingElement, IIfcSlab { }
-    public abstract class Wall : BuildingElement { }
-    public abstract class WallStandardCase : Wall, IIfcWallStandardCase { }
+    public abstract class Wall : BuildingElement, IIfcWall { }
+    public abstract class WallStandardCase : Wall { }
     public abstract class Roof : BuildingElement, IIfcRoof { }
     public abstract class Covering : BuildingElement, IIfcCovering { }
     public abstract class BuildingElementProxy : BuildingElement { }

@@ -96,6 +96,8 @@ namespace Xbim.ModelGeometry.Scene
             this.model = model ?? throw new ArgumentNullException(nameof(model));
         }
 
+        public IModel Model => model;
+
         public bool CreateContext(ReportProgressDelegate progDelegate = null, bool adjustWcs = true)
         {
             progDelegate?.Invoke(0, "Creating Geometry");

@@ -43,7 +43,7 @@ namespace Xbim.Ifc4.Interfaces
     }
 
     public interface IIfcSlab : IIfcProduct { }
-    public interface IIfcWallStandardCase : IIfcProduct { }
+    public interface IIfcWall : IIfcProduct { }
     public interface IIfcRoof : IIfcProduct { }
     public interface IIfcCovering : IIfcProduct { }
 

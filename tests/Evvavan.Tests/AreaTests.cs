@@ -24,6 +24,17 @@ namespace Evvavan.Tests
             Assert.Equal(area, TestEnvironment.Get<IAreaCalculator>().GetArea(model.Product<IIfcProduct>(globalId), model));
         }
 
+        [Fact]
+        public void Area_of_a_product_of_a_second_model_takes_that_models_length_unit()
+        {
+            var calculator = TestEnvironment.Get<IAreaCalculator>();
+            var millimetres = TestEnvironment.OpenData("house-v1.ifc");
+            var centimetres = IfcReadingTests.HouseWith(".MILLI.,.METRE.", ".CENTI.,.METRE.");
+
+            Assert.Equal(1.89, calculator.GetArea(millimetres.Product<IIfcProduct>(House.Door), millimetres));
+            Assert.Equal(189, calculator.GetArea(centimetres.Product<IIfcProduct>(House.Door), centimetres));
+        }
+
         [Theory]
         [InlineData("house-v1.ifc", AreaCalculationType.FirstFloorElements, House.FloorSlab)]
         [InlineData("house-v1.ifc", AreaCalculationType.AllFloorElements, House.FloorSlab, House.RoofSlab)]
@@ -35,6 +46,26 @@ namespace Evvavan.Tests
         public void Selector_picks_the_elements_of_a_calculation(string file, AreaCalculationType type, params string[] expected)
         {
             var model = TestEnvironment.OpenData(file);
+
+            var selected = TestEnvironment.Get<IProductSelector>().GetAllElementsByCalculationType(model, type);
+
+            Assert.Equal(expected, selected.Select(p => p.GetGlobalId()));
+        }
+
+        [Theory]
+        // the floor slab aggregated under the first storey, not contained in it
+        [InlineData("(#21,#22,#23,#24,#25,#26),#16);", "(#22,#23,#24,#25,#26),#16);#90=IFCRELAGGREGATES('3Wq1Lz7Xk0uB5cN2vE8mTa',#5,$,$,#16,(#21));",
+            AreaCalculationType.FirstFloorElements, House.FloorSlab)]
+        // no slab in the first storey, a covering aggregated under it
+        [InlineData("(#21,#22,#23,#24,#25,#26),#16);", "(#22,#23,#24,#25,#26),#16);#90=IFCRELAGGREGATES('3Wq1Lz7Xk0uB5cN2vE8mTa',#5,$,$,#16,(#91));"
+            + "#91=IFCCOVERING('1Rb4Ty6Uo8Ip0As2Df4Gh6',#5,'Floor covering',$,$,$,$,$,.FLOORING.);", AreaCalculationType.FirstFloorElements, "1Rb4Ty6Uo8Ip0As2Df4Gh6")]
+        // no storey at all
+        [InlineData("IFCBUILDINGSTOREY(", "IFCBUILDING(", AreaCalculationType.FirstFloorElements)]
+        // a plain wall
+        [InlineData("IFCWALLSTANDARDCASE('1TMPs6v0r7fgcdI3kOUgkD'", "IFCWALL('1TMPs6v0r7fgcdI3kOUgkD'", AreaCalculationType.Facade, House.SouthWall, House.EastWall, House.InnerWall)]
+        public void Selector_picks_the_elements_of_a_calculation_as_exporters_place_them(string find, string replacement, AreaCalculationType type, params string[] expected)
+        {
+            var model = IfcReadingTests.HouseWith(find, replacement);
 
             var selected = TestEnvironment.Get<IProductSelector>().GetAllElementsByCalculationType(model, type);
 

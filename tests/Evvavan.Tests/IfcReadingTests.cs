@@ -14,7 +14,7 @@ namespace Evvavan.Tests
     /// </summary>
     public class IfcReadingTests
     {
-        private static IfcStore HouseWith(string find, string replacement)
+        internal static IfcStore HouseWith(string find, string replacement)
         {
             var path = TestEnvironment.TempFile(".ifc");
             File.WriteAllText(path, File.ReadAllText(TestEnvironment.DataFile("house-v1.ifc")).Replace(find, replacement));
