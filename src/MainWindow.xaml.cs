@@ -45,8 +45,8 @@ namespace Evvavan
         private bool camChanged;
 
         /// <summary>
-        /// Set by OnDrawingControlCameraChanged and consumed by the next right button release,
-        /// which then suppresses the 3D context menu once and clears the flag.
+        /// Cleared when the right button goes down, set by OnDrawingControlCameraChanged and consumed
+        /// by the right button release, which then suppresses the 3D context menu once.
         /// </summary>
         private bool contextCameraChanged; // set to true when a non-trivial zoom/pan/pitch/yaw is detected
 
@@ -63,8 +63,8 @@ namespace Evvavan
         private Evvavan.View.TrialWindow trialWindow;
 
         /// <summary>
-        /// Starts at the origin, so on the first camera change the previous values are zero and the
-        /// ratios below divide by zero.
+        /// Starts at the origin, so on the first camera change the previous values are zero; an
+        /// axis with no previous value counts as unchanged.
         /// </summary>
         private Point3D prevCameraPosition; // to compare smallish camera pan/zoom/pitch/yaw
 
@@ -313,6 +313,12 @@ namespace Evvavan
             this.ShowElements(new List<int>(e));
         }
 
+        private void OnDrawingControlPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // Only a camera move made while this button is held keeps the menu closed.
+            this.contextCameraChanged = false;
+        }
+
         private void OnDrawingControlMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
             // A right drag that moved the camera also ends in a button release, so the menu stays
@@ -371,10 +377,11 @@ namespace Evvavan
             var previousZ = Math.Abs((prevCameraPosition.Z) * prevCameraFpd);
 
             // Ratios are rounded to 3 places, so for example a current X of 102 against a previous
-            // 100 gives 1.02 and still counts as small, while 103 gives 1.03 and sets the flag.
-            double xRange = Math.Round(Math.Abs(currentX / previousX), 3);
-            double yRange = Math.Round(Math.Abs(currentY / previousY), 3);
-            double zRange = Math.Round(Math.Abs(currentZ / previousZ), 3);
+            // 100 gives 1.02 and still counts as small, while 103 gives 1.03 and sets the flag. A
+            // previous value of zero gives no ratio, and that axis counts as unchanged.
+            double xRange = previousX == 0 ? 1 : Math.Round(Math.Abs(currentX / previousX), 3);
+            double yRange = previousY == 0 ? 1 : Math.Round(Math.Abs(currentY / previousY), 3);
+            double zRange = previousZ == 0 ? 1 : Math.Round(Math.Abs(currentZ / previousZ), 3);
 
             // unless all the ranges are close to 1 (a smallish pan/zoom/pitch/yaw), flag the camera as changed
             if (!(xRange >= 0.98 && xRange <= 1.02 && yRange >= 0.98 && yRange <= 1.02 && zRange >= 0.98 && zRange <= 1.02))

@@ -2,6 +2,7 @@ using Evvavan.View;
 using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Interop;
 
 namespace Evvavan.Model.Extensions
 {
@@ -22,12 +23,19 @@ namespace Evvavan.Model.Extensions
             };
 
 
-            splash.Closing += delegate (object s, CancelEventArgs closeArgs)
+            // Only the user's close (the close button, Alt+F4, the system menu) is refused, so the
+            // caller can still close the window with Close().
+            splash.SourceInitialized += delegate (object s, EventArgs initArgs)
             {
-                if (preventClosing)
+                HwndSource.FromHwnd(new WindowInteropHelper(splash).Handle).AddHook((IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
                 {
-                    closeArgs.Cancel = true;
-                }
+                    // WM_SYSCOMMAND with SC_CLOSE
+                    if (preventClosing && msg == 0x0112 && (wParam.ToInt64() & 0xFFF0) == 0xF060)
+                    {
+                        handled = true;
+                    }
+                    return IntPtr.Zero;
+                });
             };
 
             return splash;
