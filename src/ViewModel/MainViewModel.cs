@@ -350,12 +350,16 @@ namespace Evvavan.ViewModel
                 var file = db.FileStorage.OpenRead(projectItem.Node.FileRef);
                 // The temp name gets the node's extension so the store can open the file by its
                 // type. If no extension is recorded, ".ifczip" is assumed. For example
-                // "tmp1A2B.tmp" becomes "tmp1A2B.xbim".
-                var tempFile = Path.GetTempFileName().Replace(".tmp", projectItem.Node.Extension ?? ".ifczip");
-                var fs = File.OpenWrite(tempFile);
-                file.CopyTo(fs);
-                // The stream must be closed before the file is opened again by the IFC store.
-                fs.Close();
+                // "tmp1A2B.tmp" becomes "tmp1A2B.xbim", and the empty "tmp1A2B.tmp" is deleted.
+                var createdFile = Path.GetTempFileName();
+                var tempFile = createdFile.Replace(".tmp", projectItem.Node.Extension ?? ".ifczip");
+                File.Delete(createdFile);
+                // The streams must be closed before the file is opened again by the IFC store.
+                using (file)
+                using (var fs = File.OpenWrite(tempFile))
+                {
+                    file.CopyTo(fs);
+                }
 
                 OpenIfcLogic(tempFile, createGeometry, (model) =>
                 {
@@ -414,6 +418,7 @@ namespace Evvavan.ViewModel
             bkWorker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             bkWorker.DoWork += (s, workerArgs) =>
             {
+                IfcStore model = null;
                 try
                 {
                     mvLogger.Debug("Starting IFC opening from " + filePath + "...");
@@ -422,7 +427,7 @@ namespace Evvavan.ViewModel
                     var worker = s as BackgroundWorker;
 
                     // Opened read-write so the store can take the geometry that is built next.
-                    var model = IfcStore.Open(filePath, null, null, worker.ReportProgress, Xbim.IO.Esent.XbimDBAccess.ReadWrite);
+                    model = IfcStore.Open(filePath, null, null, worker.ReportProgress, Xbim.IO.Esent.XbimDBAccess.ReadWrite);
                     mvLogger.Debug("IFC model created.");
 
                     if (createGeometry)
@@ -482,6 +487,16 @@ namespace Evvavan.ViewModel
                 catch (Exception e)
                 {
                     mvLogger.LogException(e, "OpenIfc.External");
+                    try
+                    {
+                        // A store opened before the failure is closed too, because nothing else
+                        // receives it.
+                        model?.Close();
+                    }
+                    catch (Exception closeException)
+                    {
+                        mvLogger.LogException(closeException, "OpenIfc.Internal");
+                    }
                     // Captured for the completion handler, which runs on the thread that started
                     // the worker and can send the error notification from there.
                     exception = e;
@@ -708,9 +723,8 @@ namespace Evvavan.ViewModel
                         if (comparison.Id == comparisonId)
                         {
                             // A saved comparison belongs to its origin file, so that file is
-                            // displayed first when another file is showing. CurrentProjectItem has
-                            // to be set for this check.
-                            if (CurrentProjectItem.Node.FileRef != comparison.OriginFileRef)
+                            // displayed first when another file or none is showing.
+                            if (CurrentProjectItem?.Node.FileRef != comparison.OriginFileRef)
                             {
                                 OpenProjectItemLogic(comparison.OriginFileRef);
                             }
@@ -802,8 +816,9 @@ namespace Evvavan.ViewModel
                                 }
                             });
 
-                            // We always really compare the newer to the older
-                            if (originProjectItem.Node.Date < destinationProjectItem.Node.Date)
+                            // We always really compare the newer to the older. A key with no file in
+                            // the tree is reported by the lookup further down.
+                            if (originProjectItem?.Node.Date < destinationProjectItem?.Node.Date)
                             {
                                 var tempVar = compareWith;
                                 compareWith = compareBase;
@@ -811,8 +826,8 @@ namespace Evvavan.ViewModel
                             }
 
 
-                            // We might need to switch projects
-                            if (CurrentProjectItem.Node.FileRef != compareBase)
+                            // We might need to switch projects, also when no file is displayed
+                            if (CurrentProjectItem?.Node.FileRef != compareBase)
                             {
                                 OpenProjectItemLogic(compareBase);
                             }
@@ -855,6 +870,16 @@ namespace Evvavan.ViewModel
                                                         {
                                                             OpenIfcFromDbLogic(db, destProjectItem, true, (destModel, filePath) =>
                                                             {
+                                                                if (destModel == null)
+                                                                {
+                                                                    mvLogger.Error("IFC Model for Destination not received during comparison.");
+                                                                    this.Dispatch(() =>
+                                                                    {
+                                                                        Xceed.Wpf.Toolkit.MessageBox.Show(lang.ComparisonErrorDesc, lang.ComparisonError);
+                                                                    });
+                                                                    return;
+                                                                }
+
                                                                 // The other model's file is added as a federation
                                                                 // reference named "Comparison" to the displayed
                                                                 // store.
@@ -972,10 +997,17 @@ namespace Evvavan.ViewModel
                                                 };
                                                 bkWorker.RunWorkerCompleted += (s, completedArgs) =>
                                                 {
+                                                    // A comparison that failed is reported, and no
+                                                    // comparison is stored for it.
+                                                    if (completedArgs.Error != null)
+                                                    {
+                                                        mvLogger.LogException(completedArgs.Error, "CompareLogic");
+                                                        Messenger.Default.Send(new NotificationMessage(this, completedArgs.Error, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                                                    }
                                                     // The "equal" message is shown after the worker
                                                     // finishes, so it does not open underneath the modal
                                                     // progress window.
-                                                    if (!CurrentComparison.ComparisonItems.Any())
+                                                    else if (!CurrentComparison.ComparisonItems.Any())
                                                     {
                                                         this.Dispatch(() =>
                                                         {
@@ -998,16 +1030,19 @@ namespace Evvavan.ViewModel
                                                     // Every newly computed comparison is added to the
                                                     // project, even an empty one, and the project is
                                                     // marked as changed.
-                                                    projectManager.EditProject((project) =>
+                                                    if (completedArgs.Error == null)
                                                     {
-                                                        if (project.ProjectComparisons == null)
+                                                        projectManager.EditProject((project) =>
                                                         {
-                                                            project.ProjectComparisons = new List<EvvavanProjectItemComparison>();
-                                                        }
+                                                            if (project.ProjectComparisons == null)
+                                                            {
+                                                                project.ProjectComparisons = new List<EvvavanProjectItemComparison>();
+                                                            }
 
-                                                        project.ProjectComparisons.Add(CurrentComparison);
-                                                        project.HasChanges = true;
-                                                    });
+                                                            project.ProjectComparisons.Add(CurrentComparison);
+                                                            project.HasChanges = true;
+                                                        });
+                                                    }
 
                                                     RaisePropertyChanged("Title");
                                                     RaisePropertyChanged("Project");
@@ -1577,15 +1612,20 @@ namespace Evvavan.ViewModel
                                     {
                                         mvLogger.Debug("Creating temp file and inserting IFCZIP content into it...");
                                         var tempFile = Path.GetTempFileName();
-                                        // The format follows the compression setting at save time.
-                                        projectFile.IfcModel.SaveAs(tempFile, appConfigurator.Settings.CompressIfcs ? IfcStorageType.IfcZip : IfcStorageType.Xbim);
+                                        // The format follows the node's extension, given at import
+                                        // from the compression setting, since opening reads the
+                                        // stored file by that extension.
+                                        projectFile.IfcModel.SaveAs(tempFile, projectFile.Extension == ".ifczip" ? IfcStorageType.IfcZip : IfcStorageType.Xbim);
 
                                         // The upload reads the path with the node's extension in
-                                        // place of ".tmp", where SaveAs is expected to have
-                                        // written the file.
-                                        db.FileStorage.Upload(projectFile.FileRef, projectFile.Name, File.OpenRead(tempFile.Replace(".tmp", projectFile.Extension)));
+                                        // place of ".tmp", where SaveAs has written the file.
+                                        using (var savedFile = File.OpenRead(tempFile.Replace(".tmp", projectFile.Extension)))
+                                        {
+                                            db.FileStorage.Upload(projectFile.FileRef, projectFile.Name, savedFile);
+                                        }
 
                                         File.Delete(tempFile);
+                                        File.Delete(tempFile.Replace(".tmp", projectFile.Extension));
 
                                         mvLogger.Debug("Project file " + projectFile.Name + " has been inserted into DB.");
                                     }
@@ -1603,9 +1643,9 @@ namespace Evvavan.ViewModel
                         worker.ReportProgress(100, lang.SaveProjectWpPreparingIfcs);
                     }
 
-                    // Reached when the loop finishes. A per-file failure recorded above leaves
-                    // this at true.
-                    workerArgs.Result = true;
+                    // Reached when the loop finishes. A per-file failure recorded above makes
+                    // the save fail, so callers do not go on as if every file were stored.
+                    workerArgs.Result = !hasError;
                 }
                 catch (Exception e)
                 {
@@ -1686,8 +1726,10 @@ namespace Evvavan.ViewModel
                                 // Copy all the files.
                                 foreach (var fileInfoItem in oldDb.FileStorage.FindAll())
                                 {
-                                    var fileStream = oldDb.FileStorage.OpenRead(fileInfoItem.Id);
-                                    newDb.FileStorage.Upload(fileInfoItem.Id, fileInfoItem.Filename, fileStream);
+                                    using (var fileStream = oldDb.FileStorage.OpenRead(fileInfoItem.Id))
+                                    {
+                                        newDb.FileStorage.Upload(fileInfoItem.Id, fileInfoItem.Filename, fileStream);
+                                    }
                                 }
                             }
                         }
@@ -1940,11 +1982,12 @@ namespace Evvavan.ViewModel
                         {
                             p.Iterate(c =>
                             {
-                                // Other in-memory models are dropped only when their binary is
-                                // stored. Unsaved imports keep their models, because saving needs
-                                // them.
+                                // Other in-memory models are closed and dropped only when their
+                                // binary is stored. Unsaved imports keep their models, because
+                                // saving needs them.
                                 if (c.FileRef != id && db.FileStorage.FindById(c.FileRef) != null)
                                 {
+                                    c.IfcModel?.Close();
                                     c.IfcModel = null;
                                 }
                             });
@@ -1967,10 +2010,11 @@ namespace Evvavan.ViewModel
                         {
                             p.Iterate(c =>
                             {
-                                // All models backed by a stored binary are dropped, including this
-                                // item's own, and it is reloaded below.
+                                // All models backed by a stored binary are closed and dropped,
+                                // including this item's own, and it is reloaded below.
                                 if (db.FileStorage.FindById(c.FileRef) != null)
                                 {
+                                    c.IfcModel?.Close();
                                     c.IfcModel = null;
                                 }
                             });

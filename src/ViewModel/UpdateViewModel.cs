@@ -182,8 +182,7 @@ namespace Evvavan.ViewModel
                     // RunWorkerCompleted a bool to cast.
                     workerArgs.Result = false;
                     mvLogger.Debug("Starting downloading application installer...");
-                    // The handler is removed only on success; a failed or throwing download leaves
-                    // it attached, so a retry would add a second one.
+                    // The handler is removed however the download ends, so a retry adds it once.
                     appUpdater.DownloadProgress += OnDownloadProgress;
                     if (!appUpdater.DownloadApplicationInstaller())
                     {
@@ -196,12 +195,15 @@ namespace Evvavan.ViewModel
                     mvLogger.Debug("Application installer downloaded");
                     this.Dispatch(() => MessageBox.Show(lang.UpdateDownloadSuccessfulDesc, lang.UpdateDownloadSuccessful));
                     workerArgs.Result = true;
-                    appUpdater.DownloadProgress -= OnDownloadProgress;
                 }
                 catch (Exception ex)
                 {
                     mvLogger.LogException(ex, nameof(DownloadAndInstallLogic));
                     this.Dispatch(() => SendErrorReport(ex, lang.UpdateDownloadFailedDesc, lang.UpdateDownloadFailed, nameof(DownloadAndInstallLogic)));
+                }
+                finally
+                {
+                    appUpdater.DownloadProgress -= OnDownloadProgress;
                 }
             };
 
