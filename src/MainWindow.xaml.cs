@@ -1,4 +1,5 @@
 using Evvavan.Dependencies;
+using Evvavan.Model;
 using Evvavan.Model.Extensions;
 using Evvavan.Model.Ling;
 using Evvavan.Model.Project;
@@ -174,7 +175,7 @@ namespace Evvavan
         {
             // The payload false is carried in Target; this message asks another recipient to start
             // the update check.
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, false, "d5b627ba-49d6-48d4-a5e2-2733a72e1e2f"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, false, MessagingConstants.CheckForUpdatesInitiated));
         }
 
         private void RegisterMessenger()
@@ -189,11 +190,11 @@ namespace Evvavan
         /// </summary>
         private void MessageReceived(GalaSoft.MvvmLight.Messaging.NotificationMessage message)
         {
-            if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e5e")
+            if (message.Notification == MessagingConstants.OpenViewConfigurationInitiated)
             {
                 this.OpenViewConfiguration(message.Target as Xbim.Ifc.IfcStore);
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e1a")
+            else if (message.Notification == MessagingConstants.ResetViewInitiated)
             {
                 // Target is expected to be a boxed bool; any other payload, including null, falls
                 // back to a full reset without keeping the camera.
@@ -210,77 +211,77 @@ namespace Evvavan
 
                 this.ResetView(retainPosition);
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e1b")
+            else if (message.Notification == MessagingConstants.OpenAboutInitiated)
             {
                 this.OpenAbout();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e1c"
-                || message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e2a")
+            else if (message.Notification == MessagingConstants.ProjectItemAdded
+                || message.Notification == MessagingConstants.ProjectItemRemoved)
             {
                 this.ProjectItemsChanged();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e1d")
+            else if (message.Notification == MessagingConstants.OpenSettingsInitiated)
             {
                 this.OpenSettings();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2a")
+            else if (message.Notification == MessagingConstants.HideElementsInitiated)
             {
                 this.HideElements(message.Target as List<int>);
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e2b")
+            else if (message.Notification == MessagingConstants.UpdateAvailable)
             {
                 this.UpdateAvailable();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e2e")
+            else if (message.Notification == MessagingConstants.UpdateSkipInitiated)
             {
                 this.CloseUpdate();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2c")
+            else if (message.Notification == MessagingConstants.ClearHiddenElementsInitiated)
             {
                 // Clearing both the hidden list and the special states resets all element
                 // visibility styling; neither call reloads the model by itself.
                 this.ClearHiddenElements();
                 this.RemoveAllSpecialStates();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2d")
+            else if (message.Notification == MessagingConstants.OpenImportInitiated)
             {
                 this.OpenImport();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e3b")
+            else if (message.Notification == MessagingConstants.ComparisonCreated)
             {
                 this.OpenCompare(message.Target as EvvavanProjectItemComparison);
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e3c")
+            else if (message.Notification == MessagingConstants.OpenCompareWindowInitiated)
             {
                 this.OpenComparisonWindow(message.Target as EvvavanProjectItemComparisonItem);
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e3d")
+            else if (message.Notification == MessagingConstants.NewElementDisplayed)
             {
                 this.SwitchToStructureGrid();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e3f")
+            else if (message.Notification == MessagingConstants.ZoomAndClipSelectedInitiated)
             {
                 this.ZoomAndClipSelected();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e1a")
+            else if (message.Notification == MessagingConstants.Title3dViewerChanged)
             {
                 this.Set3dTitle(message.Target as string);
-            } else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1a")
+            } else if (message.Notification == MessagingConstants.StructureGridFilteredLabelsCreated)
             {
                 this.SetElementsToIgnoreState(message.Target as List<int>);
-            } else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1b")
+            } else if (message.Notification == MessagingConstants.ComparisonGridFilteredLabelsCreated)
             {
                 this.SetElementsToIgnoreStateSaved(message.Target as List<int>);
-            } else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1d")
+            } else if (message.Notification == MessagingConstants.ActivationWindowOpenInitiated)
             {
                 this.OpenActivationWindow();
-            } else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1e")
+            } else if (message.Notification == MessagingConstants.AddRemarkInitiated)
             {
                 this.AddRemark();
-            } else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1f")
+            } else if (message.Notification == MessagingConstants.PrintRemarkInitiated)
             {
                 this.PrintRemarks();
-            } else if(message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a")
+            } else if(message.Notification == MessagingConstants.SendErrorReportInitiated)
             {
                 // The GeneralErrorTitle argument is passed but not used for the dialog title;
                 // SendErrorReport reads the resource itself.
@@ -402,13 +403,13 @@ namespace Evvavan
         /// </summary>
         private void OnWindowClosing(object sender, CancelEventArgs e)
         {
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e5c"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, MessagingConstants.WindowClosingInitiated));
             e.Cancel = true;
         }
 
         private void OnMenuClicked(object sender, string e)
         {
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, e, "d5b627ba-49d6-48d4-a5e2-2733a72e1e5a"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, e, MessagingConstants.OpenRecentFileInitiated));
         }
 
         private void OnProjectOpenMenuClicked(object sender, string e)
@@ -416,42 +417,42 @@ namespace Evvavan
             // The clicked MenuItem's DataContext must be a KeyValuePair<string, string>; the Key
             // is sent as a project identifier.
             var kvp = (KeyValuePair<string, string>)(sender as MenuItem).DataContext;
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp.Key, "d5b627ba-49d6-48d4-a5e2-2733a72e1e5b"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp.Key, MessagingConstants.OpenProjectItemInitiated));
         }
 
         private void OnProjectCompareMenuClicked(object sender, string e)
         {
             var kvp = (KeyValuePair<string, string>)(sender as MenuItem).DataContext;
             // Here the whole pair is sent as Target, not only the Key.
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, "d5b627ba-49d6-48d4-a5e2-2733a72e2e1d"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, MessagingConstants.ProjectViewerCompareInitiated));
         }
 
         private void OnProjectSavedComparisonMenuClicked(object sender, string e)
         {
             var kvp = (KeyValuePair<string, string>)(sender as MenuItem).DataContext;
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, "d5b627ba-49d6-48d4-a5e2-2733a72e2e1f"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, MessagingConstants.ProjectViewerOpenSavedCompareInitiated));
         }
 
         private void OnProjectOpenSideBySideMenuClicked(object sender, string e)
         {
             var kvp = (KeyValuePair<string, string>)(sender as MenuItem).DataContext;
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, "d5b627ba-49d6-48d4-a5e2-3733a72e2e1e"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, MessagingConstants.ProjectViewerOpenSideBySideInitiated));
         }
 
         private void OnProjectCompare3dMenuClicked(object sender, string e)
         {
             var kvp = (KeyValuePair<string, string>)(sender as MenuItem).DataContext;
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, "d5b627ba-49d6-48d4-a5e2-2733a72e2e1e"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, kvp, MessagingConstants.ProjectViewerCompare3dInitiated));
         }
 
         private void OnProjectDeleteMenuClicked(object sender, string e)
         {
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, e, "d5b627ba-49d6-48d4-a5e2-2733a72e1e1f"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, e, MessagingConstants.DeleteProjectItemInitiated));
         }
 
         private void OnProjectBranchDeleteMenuClicked(object sender, string e)
         {
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, e, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3a"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, e, MessagingConstants.DeleteBranchInitated));
         }
 
         private void OnFileMenuOpened(object sender, RoutedEventArgs e)
@@ -468,18 +469,18 @@ namespace Evvavan
         {
             if (this.ProjectFilesList.SelectedItem is KeyValuePair<string, string> item)
             {
-                Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, item.Key, "d5b627ba-49d6-48d4-a5e2-2733a72e1e5b"));
+                Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, item.Key, MessagingConstants.OpenProjectItemInitiated));
             }
         }
 
         private void OnStructureFilterChanged(object sender, TextChangedEventArgs e)
         {
-            this.FilterGrid(this.StructureGrid, this.StructureFilter.Text, "d5b627ba-49d6-48d4-a5e2-2733a72e3e1a");
+            this.FilterGrid(this.StructureGrid, this.StructureFilter.Text, MessagingConstants.StructureGridFilteredLabelsCreated);
         }
 
         private void OnCompareFilterChanged(object sender, TextChangedEventArgs e)
         {
-            this.FilterGrid(this.CompareGrid, this.CompareFilter.Text, "d5b627ba-49d6-48d4-a5e2-2733a72e3e1b");
+            this.FilterGrid(this.CompareGrid, this.CompareFilter.Text, MessagingConstants.ComparisonGridFilteredLabelsCreated);
         }
 
         private void OnStructureGridShowElement(object sender, RoutedEventArgs e)
@@ -494,7 +495,7 @@ namespace Evvavan
 
         private void OnCompareGridCompareClick(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, this.CompareGrid.SelectedItem, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3c"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, this.CompareGrid.SelectedItem, MessagingConstants.OpenCompareWindowInitiated));
         }
 
         /// <summary>
@@ -528,7 +529,7 @@ namespace Evvavan
             }
 
             this.viewmodel.CurrentItem = element;
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, Evvavan.Resources.lang.CompareControlGridViewingElement, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3f"));
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, Evvavan.Resources.lang.CompareControlGridViewingElement, MessagingConstants.ZoomAndClipSelectedInitiated));
         }
 
         private void OnSpatialControlMouseDoubleClick(object sender, MouseButtonEventArgs e)

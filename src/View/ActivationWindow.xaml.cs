@@ -1,3 +1,4 @@
+using Evvavan.Model;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,7 +26,7 @@ namespace Evvavan.View
         private void MessageReceived(NotificationMessage message)
         {
             // Only this exact notification closes the window; senders must use the same string.
-            if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1c") { this.Close(); }
+            if (message.Notification == MessagingConstants.ActivationWindowCloseInitiated) { this.Close(); }
         }
     }
 }

@@ -1,3 +1,4 @@
+using Evvavan.Model;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
@@ -31,15 +32,13 @@ namespace Evvavan.View
 
         private void MessageReceived(NotificationMessage message)
         {
-            const string msgTxtDestination = "d5b627ba-49d6-48d4-a5e2-2733a72e2e1c";
-            const string msgTxtOriginal = "d5b627ba-49d6-48d4-a5e2-2733a72e2e1b";
             // Only these two notifications are handled; every other NotificationMessage is
             // ignored.
-            if (message.Notification == msgTxtDestination)
+            if (message.Notification == MessagingConstants.TitleDestination3dViewerChanged)
             {
                 SetTitle(titleDestination, message.Target as string);
             }
-            else if (message.Notification == msgTxtOriginal)
+            else if (message.Notification == MessagingConstants.TitleOriginal3dViewerChanged)
             {
                 SetTitle(titleOriginal, message.Target as string);
             }
@@ -64,7 +63,7 @@ namespace Evvavan.View
         {
             // Sent once the window has rendered, so senders of title messages reach a registered,
             // visible window.
-            Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3e"));
+            Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.InitializeCompare3dViewModel));
             base.OnContentRendered(e);
         }
 

@@ -1,3 +1,4 @@
+using Evvavan.Model;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Windows;
@@ -19,7 +20,7 @@ namespace Evvavan.View
         private void MessageReceived(NotificationMessage message)
         {
             // Ok (after a valid import) and Cancel of ImportViewModel both send CloseImportInitiated.
-            if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2e") { this.Close(); }
+            if (message.Notification == MessagingConstants.CloseImportInitiated) { this.Close(); }
         }
 
         protected override void OnClosed(EventArgs e)

@@ -1,3 +1,4 @@
+using Evvavan.Model;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Windows;
@@ -19,7 +20,7 @@ namespace Evvavan.View
         private void MessageReceived(NotificationMessage message)
         {
             // Ok and Cancel of SettingsViewModel both send CloseSettingsInitiated.
-            if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e1e") { this.Close(); }
+            if (message.Notification == MessagingConstants.CloseSettingsInitiated) { this.Close(); }
         }
 
         protected override void OnClosed(EventArgs e)

@@ -1,3 +1,4 @@
+using Evvavan.Model;
 using Evvavan.Resources;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -102,7 +103,7 @@ namespace Evvavan.ViewModel
 		{
 			Cancel = new RelayCommand(() =>
 			{
-				Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e3e1c"));
+				Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.ActivationWindowCloseInitiated));
 			});
 
 			Activate = new RelayCommand(() =>

@@ -1,4 +1,5 @@
 using Evvavan.Dependencies;
+using Evvavan.Model;
 using Evvavan.Model.Extensions;
 using Evvavan.Model.Project;
 using GalaSoft.MvvmLight;
@@ -128,7 +129,7 @@ namespace Evvavan.ViewModel
             switch (message.Notification)
             {
                 // Both models are rebuilt from the current project on this notification.
-                case "d5b627ba-49d6-48d4-a5e2-2733a72e2e3e":
+                case MessagingConstants.InitializeCompare3dViewModel:
                     this.RegisterProjectItems();
                     break;
             }
@@ -169,8 +170,8 @@ namespace Evvavan.ViewModel
 
             // Titles are sent only after the fields above are filled, so they carry the found name
             // and version; each side uses its own token.
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, this.OriginalModelTitle, "d5b627ba-49d6-48d4-a5e2-2733a72e2e1b"));
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, this.DestinationModelTitle, "d5b627ba-49d6-48d4-a5e2-2733a72e2e1c"));
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, this.OriginalModelTitle, MessagingConstants.TitleOriginal3dViewerChanged));
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, this.DestinationModelTitle, MessagingConstants.TitleDestination3dViewerChanged));
         }
     }
 }

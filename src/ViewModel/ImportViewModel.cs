@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows;
 using Evvavan.Dependencies;
+using Evvavan.Model;
 using Evvavan.Model.Extensions;
 using Evvavan.Model.Project;
 using log4net;
@@ -121,18 +122,18 @@ namespace Evvavan.ViewModel
                 // sent only on a valid import.
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(
                 new GalaSoft.MvvmLight.Messaging.NotificationMessage(this,
-                "d5b627ba-49d6-48d4-a5e2-2733a72e2e2e"));
+                MessagingConstants.CloseImportInitiated));
 
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(
                 new GalaSoft.MvvmLight.Messaging.NotificationMessage(
-                    this, ProjectItem, "d5b627ba-49d6-48d4-a5e2-2733a72e2e2f"));
+                    this, ProjectItem, MessagingConstants.ImportIfcInitated));
             });
 
             Cancel = new GalaSoft.MvvmLight.Command.RelayCommand(() =>
             {
                 GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(
                 new GalaSoft.MvvmLight.Messaging.NotificationMessage(this,
-                "d5b627ba-49d6-48d4-a5e2-2733a72e2e2e"));
+                MessagingConstants.CloseImportInitiated));
             });
 
             SelectIfc = new GalaSoft.MvvmLight.Command.RelayCommand(() =>

@@ -508,7 +508,7 @@ namespace Evvavan.ViewModel
                 // The error is broadcast to listeners. The callback still runs with a null model.
                 if (hasError && exception != null)
                 {
-                    Messenger.Default.Send(new NotificationMessage(this, exception, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                    Messenger.Default.Send(new NotificationMessage(this, exception, MessagingConstants.SendErrorReportInitiated));
                 }
                 modelCreated((completedArgs.Result as IfcStore));
             };
@@ -553,7 +553,7 @@ namespace Evvavan.ViewModel
                 RaisePropertyChanged("OpenCompareEnabled");
                 RaisePropertyChanged("Title");
                 Raise3dTitleChanged();
-                Messenger.Default.Send(new NotificationMessage("d5b627ba-49d6-48d4-a5e2-2733a72e2e2c"));
+                Messenger.Default.Send(new NotificationMessage(MessagingConstants.ClearHiddenElementsInitiated));
 
                 // Dropping the project and model releases large IFC object graphs, so a collection
                 // is forced right away.
@@ -738,7 +738,7 @@ namespace Evvavan.ViewModel
                                 RaisePropertyChanged("CurrentComparison");
                                 RaisePropertyChanged("CurrentComparison");
                                 // Listeners get the comparison itself as the message content.
-                                Messenger.Default.Send(new NotificationMessage(this, CurrentComparison, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3b"));
+                                Messenger.Default.Send(new NotificationMessage(this, CurrentComparison, MessagingConstants.ComparisonCreated));
                             }
                             else
                             {
@@ -887,7 +887,7 @@ namespace Evvavan.ViewModel
 
                                                                 RaisePropertyChanged("CurrentComparison");
                                                                 RaisePropertyChanged("CurrentComparison");
-                                                                Messenger.Default.Send(new NotificationMessage(this, CurrentComparison, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3b"));
+                                                                Messenger.Default.Send(new NotificationMessage(this, CurrentComparison, MessagingConstants.ComparisonCreated));
                                                             });
                                                         }
                                                     }
@@ -896,7 +896,7 @@ namespace Evvavan.ViewModel
                                                 {
                                                     RaisePropertyChanged("CurrentComparison");
                                                     RaisePropertyChanged("CurrentComparison");
-                                                    Messenger.Default.Send(new NotificationMessage(this, CurrentComparison, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3b"));
+                                                    Messenger.Default.Send(new NotificationMessage(this, CurrentComparison, MessagingConstants.ComparisonCreated));
                                                 }
                                             }
                                             else
@@ -992,7 +992,7 @@ namespace Evvavan.ViewModel
                                                         }
 
                                                         RaisePropertyChanged("CurrentComparison");
-                                                        Messenger.Default.Send(new NotificationMessage(this, CurrentComparison, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3b"));
+                                                        Messenger.Default.Send(new NotificationMessage(this, CurrentComparison, MessagingConstants.ComparisonCreated));
                                                     }
                                                 };
                                                 bkWorker.RunWorkerCompleted += (s, completedArgs) =>
@@ -1002,7 +1002,7 @@ namespace Evvavan.ViewModel
                                                     if (completedArgs.Error != null)
                                                     {
                                                         mvLogger.LogException(completedArgs.Error, "CompareLogic");
-                                                        Messenger.Default.Send(new NotificationMessage(this, completedArgs.Error, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                                                        Messenger.Default.Send(new NotificationMessage(this, completedArgs.Error, MessagingConstants.SendErrorReportInitiated));
                                                     }
                                                     // The "equal" message is shown after the worker
                                                     // finishes, so it does not open underneath the modal
@@ -1136,7 +1136,7 @@ namespace Evvavan.ViewModel
                                 // Only errors thrown while the comparison is being set up land
                                 // here. Failures inside the callbacks are handled there.
                                 mvLogger.LogException(exception, "CompareLogic");
-                                Messenger.Default.Send(new NotificationMessage(this, exception, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                                Messenger.Default.Send(new NotificationMessage(this, exception, MessagingConstants.SendErrorReportInitiated));
                             }
 
                             // All paths with both keys present end here, so the error message
@@ -1345,7 +1345,7 @@ namespace Evvavan.ViewModel
                             catch (Exception exception)
                             {
                                 mvLogger.LogException(exception, "CompareLogic");
-                                Messenger.Default.Send(new NotificationMessage(this, exception, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                                Messenger.Default.Send(new NotificationMessage(this, exception, MessagingConstants.SendErrorReportInitiated));
                             }
 
                             return;
@@ -1424,7 +1424,7 @@ namespace Evvavan.ViewModel
                     // 3) Display the model
                     SwitchDisplayModel(model, () =>
                     {
-                        Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e1c"));
+                        Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.ProjectItemAdded));
                         this.RaisePropertyChanged("Title");
                         RaisePropertyChanged("CurrentItem");
 
@@ -1457,7 +1457,7 @@ namespace Evvavan.ViewModel
         private void SwitchDisplayModel(IfcStore model, Action loadCompleted)
         {
             // Notifies listeners before the displayed model is replaced.
-            Messenger.Default.Send(new NotificationMessage("d5b627ba-49d6-48d4-a5e2-2733a72e2e2c"));
+            Messenger.Default.Send(new NotificationMessage(MessagingConstants.ClearHiddenElementsInitiated));
             bkWorker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             bkWorker.DoWork += (s, workerArgs) =>
             {
@@ -1478,7 +1478,7 @@ namespace Evvavan.ViewModel
                 CurrentModel = model;
                 RaisePropertyChanged("CurrentModel");
 
-                Messenger.Default.Send(new NotificationMessage("d5b627ba-49d6-48d4-a5e2-2733a72e2e3d"));
+                Messenger.Default.Send(new NotificationMessage(MessagingConstants.NewElementDisplayed));
             };
             bkWorker.RunWorkerCompleted += (s, completedArgs) =>
             {
@@ -1658,7 +1658,7 @@ namespace Evvavan.ViewModel
             {
                 if (hasError && exception != null)
                 {
-                    Messenger.Default.Send(new NotificationMessage(this, exception, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                    Messenger.Default.Send(new NotificationMessage(this, exception, MessagingConstants.SendErrorReportInitiated));
                 }
 
                 // On success the unsaved mark is cleared and the project is added to the recent
@@ -1747,7 +1747,7 @@ namespace Evvavan.ViewModel
                     catch (Exception ex)
                     {
                         mvLogger.LogException(ex, "SaveProjectAsLogic");
-                        Messenger.Default.Send(new NotificationMessage(this, ex, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                        Messenger.Default.Send(new NotificationMessage(this, ex, MessagingConstants.SendErrorReportInitiated));
                     }
                 }));
             };
@@ -1855,7 +1855,7 @@ namespace Evvavan.ViewModel
                 catch (Exception exception)
                 {
                     mvLogger.LogException(exception, "OpenProjectLogic");
-                    Messenger.Default.Send(new NotificationMessage(this, exception, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                    Messenger.Default.Send(new NotificationMessage(this, exception, MessagingConstants.SendErrorReportInitiated));
                     return;
                 }
 
@@ -2105,14 +2105,14 @@ namespace Evvavan.ViewModel
                                     Project.LastOpenedFile = null;
                                 }
 
-                                Messenger.Default.Send(new NotificationMessage("d5b627ba-49d6-48d4-a5e2-2733a72e2e2c"));
+                                Messenger.Default.Send(new NotificationMessage(MessagingConstants.ClearHiddenElementsInitiated));
                                 CurrentProjectItem = null;
                                 SwitchDisplayModel(null, () => { return; });
                                 RaisePropertyChanged("CurrentModel");
                                 RaisePropertyChanged("CurrentItem");
                             }
 
-                            Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e2a"));
+                            Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.ProjectItemRemoved));
                             RaisePropertyChanged("Title");
                             Raise3dTitleChanged();
 
@@ -2138,7 +2138,7 @@ namespace Evvavan.ViewModel
             catch (Exception e)
             {
                 mvLogger.LogException(e, "DeleteBranchLogic");
-                Messenger.Default.Send(new NotificationMessage(this, e, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                Messenger.Default.Send(new NotificationMessage(this, e, MessagingConstants.SendErrorReportInitiated));
             }
         }
 
@@ -2199,7 +2199,7 @@ namespace Evvavan.ViewModel
                             // displayed.
                             if (CurrentProjectItem == projectItem)
                             {
-                                Messenger.Default.Send(new NotificationMessage("d5b627ba-49d6-48d4-a5e2-2733a72e2e2c"));
+                                Messenger.Default.Send(new NotificationMessage(MessagingConstants.ClearHiddenElementsInitiated));
                                 CurrentProjectItem = null;
                                 SwitchDisplayModel(null, () => { return; });
                                 RaisePropertyChanged("CurrentModel");
@@ -2212,7 +2212,7 @@ namespace Evvavan.ViewModel
                                 Project.LastOpenedFile = null;
                             }
 
-                            Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e2a"));
+                            Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.ProjectItemRemoved));
                             RaisePropertyChanged("Title");
                             Raise3dTitleChanged();
 
@@ -2237,7 +2237,7 @@ namespace Evvavan.ViewModel
             catch(Exception e)
             {
                 mvLogger.LogException(e, "DeleteProjectItemLogic");
-                Messenger.Default.Send(new NotificationMessage(this, e, "d5b627ba-49d6-48d4-a5e2-2733a71e3e2a"));
+                Messenger.Default.Send(new NotificationMessage(this, e, MessagingConstants.SendErrorReportInitiated));
             }
         }
         #endregion
@@ -2298,7 +2298,7 @@ namespace Evvavan.ViewModel
             {
                 // Listeners get the element's label, so it can be hidden in the viewer. The
                 // selection is then cleared.
-                Messenger.Default.Send(new NotificationMessage(this, new List<int> { CurrentItem.EntityLabel }, "d5b627ba-49d6-48d4-a5e2-2733a72e2e2a"));
+                Messenger.Default.Send(new NotificationMessage(this, new List<int> { CurrentItem.EntityLabel }, MessagingConstants.HideElementsInitiated));
                 CurrentItem = null;
                 RaisePropertyChanged("CurrentItem");
             }
@@ -2333,7 +2333,7 @@ namespace Evvavan.ViewModel
         private void Raise3dTitleChanged()
         {
             // The 3D viewer gets its title by message rather than by binding.
-            Messenger.Default.Send(new NotificationMessage(this, Title3dViewer, "d5b627ba-49d6-48d4-a5e2-2733a72e2e1a"));
+            Messenger.Default.Send(new NotificationMessage(this, Title3dViewer, MessagingConstants.Title3dViewerChanged));
         }
 
         /// <summary>
@@ -2406,7 +2406,7 @@ namespace Evvavan.ViewModel
         private void MessageReceived(NotificationMessage message)
         {
             // A path is opened only when it is non-empty and the command allows it.
-            if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e5a") // Open evvavan project attempt
+            if (message.Notification == MessagingConstants.OpenRecentFileInitiated) // Open evvavan project attempt
             {
                 var filePath = message.Target as string;
                 if (!string.IsNullOrEmpty(filePath) && OpenFile.CanExecute(filePath))
@@ -2415,7 +2415,7 @@ namespace Evvavan.ViewModel
                     return;
                 }
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e5b") // Open evvavan project item
+            else if (message.Notification == MessagingConstants.OpenProjectItemInitiated) // Open evvavan project item
             {
                 var fileRef = message.Target as string;
                 // Goes through the command so its CanExecute check on direct branch children
@@ -2426,7 +2426,7 @@ namespace Evvavan.ViewModel
                     return;
                 }
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e5c") // Exit sign came from the main window and the evvavan project was closed.
+            else if (message.Notification == MessagingConstants.WindowClosingInitiated) // Exit sign came from the main window and the evvavan project was closed.
             {
                 // Exit from the main window closes the project first. Temporary files are deleted
                 // and the exit command runs only if closing succeeded.
@@ -2438,7 +2438,7 @@ namespace Evvavan.ViewModel
                 });
                 return;
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e1f") // Async delete project item
+            else if (message.Notification == MessagingConstants.DeleteProjectItemInitiated) // Async delete project item
             {
                 var fileRef = message.Target as string;
                 if (!string.IsNullOrEmpty(fileRef) && DeleteProjectItem.CanExecute(fileRef))
@@ -2447,7 +2447,7 @@ namespace Evvavan.ViewModel
                     return;
                 }
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2f") // Async import project item
+            else if (message.Notification == MessagingConstants.ImportIfcInitated) // Async import project item
             {
                 var projectItem = message.Target as EvvavanProjectItem;
                 if (projectItem != null)
@@ -2456,7 +2456,7 @@ namespace Evvavan.ViewModel
                     return;
                 }
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e3a") // Delete whole project branch    
+            else if (message.Notification == MessagingConstants.DeleteBranchInitated) // Delete whole project branch    
             {
                 var branch = message.Target as string;
                 if (!string.IsNullOrEmpty(branch))
@@ -2465,21 +2465,21 @@ namespace Evvavan.ViewModel
                     return;
                 }
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e1a") // Close ribbon tooltip
+            else if (message.Notification == MessagingConstants.ResetViewInitiated) // Close ribbon tooltip
             {
                 CloseRibbonTooltip();
                 return;
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e3f") // Ribbon tooltip
+            else if (message.Notification == MessagingConstants.ZoomAndClipSelectedInitiated) // Ribbon tooltip
             {
                 // The ribbon action sends a follow-up notification with true as its content.
                 InitRibbonTooltip(message.Target as string, () =>
                 {
-                    Messenger.Default.Send(new NotificationMessage(this, true, "d5b627ba-49d6-48d4-a5e2-2733a72e1e1a"));
+                    Messenger.Default.Send(new NotificationMessage(this, true, MessagingConstants.ResetViewInitiated));
                 });
                 return;
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e1d") // Opened from the projects tree window
+            else if (message.Notification == MessagingConstants.ProjectViewerCompareInitiated) // Opened from the projects tree window
             {
                 // The message content must be a key/value pair. Anything else throws on the cast.
                 CompareWithItem = (KeyValuePair<string, string>)message.Target;
@@ -2487,25 +2487,25 @@ namespace Evvavan.ViewModel
                 // Both tree notifications run a 3D element comparison.
                 CompareLogic(true);
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-3733a72e2e1e") // Compare items by opening them
+            else if (message.Notification == MessagingConstants.ProjectViewerOpenSideBySideInitiated) // Compare items by opening them
             {
                 CompareWithItem = (KeyValuePair<string, string>)message.Target;
                 RaisePropertyChanged("CompareWithItem");
                 OpenSideBySideLogic();
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e1e") // Opened from the projects tree window
+            else if (message.Notification == MessagingConstants.ProjectViewerCompare3dInitiated) // Opened from the projects tree window
             {
                 CompareWithItem = (KeyValuePair<string, string>)message.Target;
                 RaisePropertyChanged("CompareWithItem");
                 CompareLogic(true);
             }
-            else if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e1f") // Request to open certain comparison set
+            else if (message.Notification == MessagingConstants.ProjectViewerOpenSavedCompareInitiated) // Request to open certain comparison set
             {
                 var comparison = (KeyValuePair<string, string>)message.Target;
                 // Only the key is used, as the comparison id.
                 OpenSavedComparisonLogic(comparison.Key);
             }
-            else if(message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e3e1c") // Request to update title
+            else if(message.Notification == MessagingConstants.ActivationWindowCloseInitiated) // Request to update title
             {
                 RaisePropertyChanged("Title");
                 return;
@@ -2648,7 +2648,7 @@ namespace Evvavan.ViewModel
                 {
                     if (result)
                     {
-                        Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e5f"));
+                        Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.ExitInitiated));
                     }
                 });
             });
@@ -2730,7 +2730,7 @@ namespace Evvavan.ViewModel
                 {
                     if (completed)
                     {
-                        Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e2e2d"));
+                        Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.OpenImportInitiated));
                     }
                 });
             });
@@ -2738,19 +2738,19 @@ namespace Evvavan.ViewModel
 
 
             // Configure Ifc view
-            OpenViewConfiguration = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, CurrentModel, "d5b627ba-49d6-48d4-a5e2-2733a72e1e5e")); });
+            OpenViewConfiguration = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, CurrentModel, MessagingConstants.OpenViewConfigurationInitiated)); });
 
             // Reset 3D view
-            ResetView = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, false, "d5b627ba-49d6-48d4-a5e2-2733a72e1e1a")); });
+            ResetView = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, false, MessagingConstants.ResetViewInitiated)); });
 
             // Open about window
-            OpenAbout = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e1b")); });
+            OpenAbout = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.OpenAboutInitiated)); });
 
             // Open Settings window
-            OpenSettings = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e1d")); });
+            OpenSettings = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.OpenSettingsInitiated)); });
             
             // Check for updates
-            CheckForUpdates = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, true, "d5b627ba-49d6-48d4-a5e2-2733a72e1e2f")); });
+            CheckForUpdates = new RelayCommand(() => { Messenger.Default.Send(new NotificationMessage(this, true, MessagingConstants.CheckForUpdatesInitiated)); });
 
             // Hide selected element
             HideSelectedElement = new RelayCommand(() => { HideSelectedElementLogic(); });
@@ -2765,13 +2765,13 @@ namespace Evvavan.ViewModel
             RibbonActionClick = new RelayCommand(() => ribbonAction?.Invoke());
 
             // Open Activation window
-            OpenActivation = new RelayCommand(() => Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e3e1d")));
+            OpenActivation = new RelayCommand(() => Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.ActivationWindowOpenInitiated)));
 
             // Open Add remark window
-            AddRemark = new RelayCommand(() => Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e3e1e")));
+            AddRemark = new RelayCommand(() => Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.AddRemarkInitiated)));
 
             // Print remarks
-            PrintRemark = new RelayCommand(() => Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e3e1f")));
+            PrintRemark = new RelayCommand(() => Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.PrintRemarkInitiated)));
         }
 
         #endregion

@@ -91,7 +91,7 @@ namespace Evvavan.ViewModel
 
             Cancel = new RelayCommand(() =>
             {
-                Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e1e"));
+                Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.CloseSettingsInitiated));
             });
         }
   }

@@ -107,7 +107,7 @@ namespace Evvavan.ViewModel
                             mvLogger.Debug($"Application Information branch is the same as current branch: {updateBranch + "."}");
                             // Asks another listener to show the update prompt; this model does not
                             // open it itself.
-                            Messenger.Default.Send(new NotificationMessage("d5b627ba-49d6-48d4-a5e2-2733a72e1e2b"));
+                            Messenger.Default.Send(new NotificationMessage(MessagingConstants.UpdateAvailable));
                         }
                         else
                         {
@@ -135,13 +135,13 @@ namespace Evvavan.ViewModel
         {
             // Install requests arrive as messages so other windows can trigger the download
             // without holding this model.
-            if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e2c")
+            if (message.Notification == MessagingConstants.UpdateDownloadAndUpdateInitiated)
             {
                 DownloadAndInstall.Execute(null);
                 return;
             }
 
-            if (message.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e2f")
+            if (message.Notification == MessagingConstants.CheckForUpdatesInitiated)
             {
                 // The check notification carries the userInitiated flag as its Target; any other
                 // Target type throws an invalid cast.
@@ -154,7 +154,7 @@ namespace Evvavan.ViewModel
         {
             Cancel = new RelayCommand(() => 
             {
-                Messenger.Default.Send(new NotificationMessage("d5b627ba-49d6-48d4-a5e2-2733a72e1e2e"));
+                Messenger.Default.Send(new NotificationMessage(MessagingConstants.UpdateSkipInitiated));
             });
 
             DownloadAndInstall = new RelayCommand(() =>
@@ -223,7 +223,7 @@ namespace Evvavan.ViewModel
                     mvLogger.Debug("Application installer has been successfully started.");
                     // Tells listeners the installer is running, typically so the application can
                     // shut down.
-                    Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e1e5f"));
+                    Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.ExitInitiated));
                 }
             };
 
