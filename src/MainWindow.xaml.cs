@@ -297,9 +297,7 @@ namespace Evvavan
             {
                 if (e.Action == EligibilityAction.ModalFail)
                 {
-                    string error = e.Message;
-
-                    Xceed.Wpf.Toolkit.MessageBox.Show(error, Evvavan.Resources.lang.EligibleNotEligibleError, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    Xceed.Wpf.Toolkit.MessageBox.Show(e.Message, Evvavan.Resources.lang.EligibleNotEligibleError, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
             });
         }
@@ -955,8 +953,7 @@ namespace Evvavan
                     // A YesNoCancel box never returns OK; only Yes sends the report.
                     if (r == MessageBoxResult.Yes || r == MessageBoxResult.OK)
                     {
-                        var success = this.logger.LogExceptionSentry(ex, additional);
-                        if (success)
+                        if (this.logger.LogExceptionSentry(ex, additional))
                         {
                             Xceed.Wpf.Toolkit.MessageBox.Show(Evvavan.Resources.lang.GeneralErrorSent, Evvavan.Resources.lang.GeneralErrorTitle, MessageBoxButton.OK, MessageBoxImage.Information);
                         }

@@ -27,7 +27,6 @@ namespace Evvavan.Dependencies
                 if (prebuild != null)
                     prebuild();
 
-                var asm = Assembly.GetExecutingAssembly();
                 var templatePath = $"Resources.Templates.{template}";
                 // One engine service serves every report, so each template is compiled once.
                 if (config == null)

@@ -186,11 +186,11 @@ namespace Evvavan.View
 
                                 if (thatGridRow != null)
                                 {
-                                    thatGridRow.Background = (Brush)Brushes.LightYellow;
+                                    thatGridRow.Background = Brushes.LightYellow;
                                 }
                                 if (origGridRow != null)
                                 {
-                                    origGridRow.Background = (Brush)Brushes.LightYellow;
+                                    origGridRow.Background = Brushes.LightYellow;
                                 }
                             }
                         }

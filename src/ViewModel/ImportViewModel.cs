@@ -206,7 +206,7 @@ namespace Evvavan.ViewModel
                             // text, strips quotes and turns the ISO 'T' into a space, so
                             // '2020-01-02T03:04:05' parses as 2020-01-02 03:04:05. Any other
                             // format or an offset suffix fails the parse and yields null.
-                            if (DateTime.TryParseExact(match.Groups[0].ToString().Split(',')[1].Replace("'", "").Replace("T", " ").Trim().ToString(), "yyyy-MM-dd HH:mm:ss", null,
+                            if (DateTime.TryParseExact(match.Groups[0].ToString().Split(',')[1].Replace("'", "").Replace("T", " ").Trim(), "yyyy-MM-dd HH:mm:ss", null,
                                 System.Globalization.DateTimeStyles.None, out time))
                                 return time;
                             else

@@ -1700,8 +1700,7 @@ namespace Evvavan.ViewModel
             };
             saveDialog.FileOk += (sender, e) =>
             {
-                var dialog = (sender as SaveFileDialog);
-                var fileInfo = new FileInfo(dialog.FileName);
+                var fileInfo = new FileInfo((sender as SaveFileDialog).FileName);
 
                 mvLogger.Debug("Saving Project " + Project.Name + " targeted at " + Project.FilePath + " as new project file targeted at " + fileInfo.FullName + "...");
                 // Queued so the dialog can close before the copy starts.
@@ -2187,8 +2186,7 @@ namespace Evvavan.ViewModel
                                     {
                                         while (comparisonItems.MoveNext())
                                         {
-                                            var comparison = comparisonItems.Current;
-                                            project.ProjectComparisons.Remove(comparison);
+                                            project.ProjectComparisons.Remove(comparisonItems.Current);
                                         }
                                     }
                                 }

@@ -244,16 +244,16 @@ namespace Evvavan.ViewModel
         {
             // The error text is extended with a send-report question; Yes sends the report, No and
             // Cancel do nothing.
-            var result = MessageBox.Show(error + lang.GeneralErrorSend, errorTitle, MessageBoxButton.YesNoCancel, MessageBoxImage.Hand);
+            var result = MessageBox.Show(error + lang.GeneralErrorSend, errorTitle, MessageBoxButton.YesNoCancel, MessageBoxImage.Error);
             if (result == MessageBoxResult.Yes || result == MessageBoxResult.OK)
             {
                 if (mvLogger.LogExceptionSentry(ex, additional))
                 {
-                    MessageBox.Show(lang.GeneralErrorSent, lang.GeneralErrorTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    MessageBox.Show(lang.GeneralErrorSent, lang.GeneralErrorTitle, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
                 {
-                    MessageBox.Show(lang.GeneralErrorSendError, lang.GeneralErrorTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    MessageBox.Show(lang.GeneralErrorSendError, lang.GeneralErrorTitle, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }
         }

@@ -32,8 +32,7 @@ namespace Evvavan.Model.Extensions
         {
             try
             {
-                RavenClient ravenClient = SimpleIoc.Default.GetInstance<RavenClient>();
-                ravenClient.Capture(new SentryEvent(exception));
+                SimpleIoc.Default.GetInstance<RavenClient>().Capture(new SentryEvent(exception));
                 return true;
             }
             catch (Exception e)

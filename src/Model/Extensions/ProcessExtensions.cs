@@ -32,7 +32,7 @@ namespace Evvavan.Model.Extensions
             {
                 Microsoft.VisualBasic.Devices.ComputerInfo pc = new Microsoft.VisualBasic.Devices.ComputerInfo();
 
-                return (long)(ulong.Parse(pc.AvailablePhysicalMemory.ToString()) / 1048576);
+                return (long)(pc.AvailablePhysicalMemory / 1048576);
             }
             catch
             {

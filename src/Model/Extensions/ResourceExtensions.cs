@@ -59,8 +59,7 @@ namespace Evvavan.Model.Extensions
         /// </summary>
         public static string TranslateFromEnglish(this string key)
         {
-            string result = CurrentCulture != EnglishCulture ? ResourceManager.GetString(key, CurrentCulture) : ResourceManager.GetString(key, EnglishCulture);
-            return result;
+            return CurrentCulture != EnglishCulture ? ResourceManager.GetString(key, CurrentCulture) : ResourceManager.GetString(key, EnglishCulture);
         }
     }
 }

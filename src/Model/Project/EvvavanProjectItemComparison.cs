@@ -72,7 +72,7 @@ namespace Evvavan.Model.Project
                 // Progress spans both loops; for 300 origin and 100 destination items, item 200
                 // reports 50 percent.
                 int progressPercentage =
-                    (int)(((double)lastProgressValue / (double)(originItems.Count + destItems.Count)) * 100);
+                    (int)(((double)lastProgressValue / (originItems.Count + destItems.Count)) * 100);
                 worker?.ReportProgress(progressPercentage, Resources.lang.CompareComparing);
 
                 EvvavanProjectItemComparisonItem item = null;
@@ -129,11 +129,11 @@ namespace Evvavan.Model.Project
 
                 lastProgressValue++;
                 int progressPercentage =
-                    (int)(((double)lastProgressValue / (double)(originItems.Count + destItems.Count)) * 100);
+                    (int)(((double)lastProgressValue / (originItems.Count + destItems.Count)) * 100);
                 worker?.ReportProgress(progressPercentage, Resources.lang.CompareComparing);
 
                 // Uses an empty string rather than null, but both fail the check below.
-                string destGlobalId = new Func<IPersistEntity, string>(e => e is IIfcObject ifcObj ? ifcObj.GlobalId.ToString() : string.Empty)(destItem);
+                string destGlobalId = destItem is IIfcObject ifcObj ? ifcObj.GlobalId.ToString() : string.Empty;
 
                 if (!string.IsNullOrEmpty(destGlobalId))
                 {

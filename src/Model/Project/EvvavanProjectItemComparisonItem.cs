@@ -38,18 +38,9 @@ namespace Evvavan.Model.Project
             Label = (SourceItem?.EntityLabel.ToString() ?? DestItem?.EntityLabel.ToString() ?? string.Empty);
             // With both entities null GlobalId and ObjectType are null, while Name, Label and Type
             // become empty strings.
-            GlobalId = new System.Func<string>(() =>
-            {
-                IPersistEntity e = (SourceItem ?? DestItem);
-                return e != default ? new System.Func<IPersistEntity, string>(ent =>
-                    ent is IIfcObject ifcObj ? ifcObj.GlobalId.ToString() : string.Empty)(e) : default;
-            })();
-            ObjectType = new System.Func<string>(() =>
-            {
-                IPersistEntity e = (SourceItem ?? DestItem);
-                return e == default ? default : new System.Func<IPersistEntity, string>(ent =>
-                    ent is IIfcObject ifcObj ? ifcObj.ObjectType.ToString() : string.Empty)(e);
-            })();
+            IPersistEntity entity = SourceItem ?? DestItem;
+            GlobalId = entity == null ? null : entity is IIfcObject globalIdObject ? globalIdObject.GlobalId.ToString() : string.Empty;
+            ObjectType = entity == null ? null : entity is IIfcObject typedObject ? typedObject.ObjectType.ToString() : string.Empty;
             Type = SourceItem?.ExpressType?.Name ?? DestItem?.ExpressType?.Name ?? string.Empty;
         }
 

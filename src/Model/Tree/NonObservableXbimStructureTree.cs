@@ -26,9 +26,7 @@ namespace Evvavan.Model.Tree
                 var firstProject = model.Instances.OfType<IIfcProject>().FirstOrDefault();
                 if (firstProject != null)
                 {
-                    var modelViewModel = new NoXbimModelViewModel(firstProject, null);
-
-                    item.Node = modelViewModel;
+                    item.Node = new NoXbimModelViewModel(firstProject, null);
                     item.ExpandChildren();
                 }
             }
