@@ -505,10 +505,10 @@ namespace Evvavan
             var rows = grid.ItemsSource as IEnumerable<EvvavanProjectItemComparisonItem>;
             if (rows == null) return;
 
-            Func<EvvavanProjectItemComparisonItem, bool> shown = r => new[] { r.Label, r.Name, r.GlobalId, r.Type, r.ObjectType }
+            Func<EvvavanProjectItemComparisonItem, bool> matches = r => new[] { r.Label, r.Name, r.GlobalId, r.Type, r.ObjectType }
                 .Any(v => v != null && v.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
-            grid.Items.Filter = o => shown((EvvavanProjectItemComparisonItem)o);
-            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, rows.Where(r => !shown(r)).Select(r => int.Parse(r.Label)).ToList(), notification));
+            grid.Items.Filter = o => matches((EvvavanProjectItemComparisonItem)o);
+            Messenger.Default.Send(new GalaSoft.MvvmLight.Messaging.NotificationMessage(this, rows.Where(r => !matches(r)).Select(r => int.Parse(r.Label)).ToList(), notification));
         }
 
         /// <summary>

@@ -248,9 +248,9 @@ namespace Evvavan.Dependencies
 
             // With wallsOnly, triangles whose three Z values are equal (horizontal ones) are left
             // out.
-            var xbimTriangles = wallsOnly ? GetTriangles(mesh).Where(triangle => !triangle.IsPlanar(2)).Select(triangle => triangle.Area) : GetTriangles(mesh).Select(triangle => triangle.Area);
+            var triangleAreas = wallsOnly ? GetTriangles(mesh).Where(triangle => !triangle.IsPlanar(2)).Select(triangle => triangle.Area) : GetTriangles(mesh).Select(triangle => triangle.Area);
 
-            return Math.Abs(xbimTriangles.Sum());
+            return Math.Abs(triangleAreas.Sum());
         }
 
         /// <summary>

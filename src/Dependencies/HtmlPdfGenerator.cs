@@ -13,7 +13,7 @@ namespace Evvavan.Dependencies
     public class HtmlPdfGenerator : IHtmlPdfGenerator
     {
         private ILog logger;
-        private IRazorEngineService config;
+        private IRazorEngineService razorService;
 
         public HtmlPdfGenerator()
         {
@@ -29,14 +29,14 @@ namespace Evvavan.Dependencies
 
                 var templatePath = $"Resources.Templates.{template}";
                 // One engine service serves every report, so each template is compiled once.
-                if (config == null)
+                if (razorService == null)
                 {
                     var ts = new TemplateServiceConfiguration();
                     ts.TemplateManager = new EmbeddedResourceTemplateManager(typeof(MainWindow));
                     ts.DisableTempFileLocking = true;
-                    config = RazorEngineService.Create(ts);
+                    razorService = RazorEngineService.Create(ts);
                 }
-                Engine.Razor = config;
+                Engine.Razor = razorService;
 
                 var html = Engine.Razor.RunCompile(templatePath, null, model);
 

@@ -147,22 +147,22 @@ namespace Evvavan.ViewModel
                 {
                     // FileOk fires before the dialog closes; the file is checked again here and a
                     // missing file leaves the item untouched.
-                    var filePath = new FileInfo((sender as OpenFileDialog).FileName);
-                    if (filePath.Exists)
+                    var file = new FileInfo((sender as OpenFileDialog).FileName);
+                    if (file.Exists)
                     {
                         try
                         {
-                            ProjectItem.Node.FilePath = filePath.FullName;
+                            ProjectItem.Node.FilePath = file.FullName;
                             // Replace removes every occurrence of the extension text, not only the
                             // trailing one.
-                            ProjectItem.Node.Name = filePath.Name.Replace(filePath.Extension, "");
+                            ProjectItem.Node.Name = file.Name.Replace(file.Extension, "");
                             // The last write time is set first so the date stays valid when the
                             // header holds no readable date.
-                            ProjectItem.Node.Date = filePath.LastWriteTime;
-                            var date = GetDateFromIfc(filePath);
+                            ProjectItem.Node.Date = file.LastWriteTime;
+                            var date = GetDateFromIfc(file);
                             if (date.HasValue)
                                 ProjectItem.Node.Date = date.Value;
-                            this.FileName = filePath.FullName;
+                            this.FileName = file.FullName;
                             RaisePropertyChanged("ControlsEnabled");
                             RaisePropertyChanged("ProjectItem");
                             RaisePropertyChanged("Node");

@@ -1532,14 +1532,14 @@ namespace Evvavan.ViewModel
 
                         // Materialized to a list first, because files are deleted while the list
                         // is walked.
-                        var fileIds = db.FileStorage.FindAll().ToList();
+                        var storedFiles = db.FileStorage.FindAll().ToList();
 
-                        for (int i = 0; i < fileIds.Count; i++)
+                        for (int i = 0; i < storedFiles.Count; i++)
                         {
-                            var dbFile = fileIds[i];
+                            var dbFile = storedFiles[i];
                             // Progress is the share of files handled so far, for example 3 of 8
                             // gives 37.
-                            worker.ReportProgress(i == 0 ? 0 : (int)((i / (double)fileIds.Count) * 100), lang.SaveProjectWpPreparingProject);
+                            worker.ReportProgress(i == 0 ? 0 : (int)((i / (double)storedFiles.Count) * 100), lang.SaveProjectWpPreparingProject);
 
                             bool exists = false;
                             Project.ProjectItems.ForEach(p =>

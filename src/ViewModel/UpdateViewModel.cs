@@ -32,12 +32,12 @@ namespace Evvavan.ViewModel
         public RelayCommand DownloadAndInstall { get; set; }
 
          IApplicationUpdater appUpdater;
-         ILog mvLogger;
+         ILog logger;
          BackgroundWorker bkWorker;
 
         public UpdateViewModel()
         {
-            mvLogger = LogManager.GetLogger("UpdateViewModel");
+            logger = LogManager.GetLogger("UpdateViewModel");
             appUpdater = SimpleIoc.Default.GetInstance<IApplicationUpdater>();
             // Sample data only fills the designer; at runtime AppInformation stays unset until a
             // check succeeds.
@@ -71,7 +71,7 @@ namespace Evvavan.ViewModel
             {
                 if (appUpdater.DownloadApplicationInformation())
                 {
-                    mvLogger.Debug("Application information successfully downloaded");
+                    logger.Debug("Application information successfully downloaded");
                     AppInformation = appUpdater.ApplicationInformation;
                     RaisePropertyChanged(nameof(AppInformation));
 
@@ -101,28 +101,28 @@ namespace Evvavan.ViewModel
                     // runs.
                     if (currentVersion < updateVersion)
                     {
-                        mvLogger.Debug($"Application Information version is higher than current version. {currentVersion} - {updateVersion}");
+                        logger.Debug($"Application Information version is higher than current version. {currentVersion} - {updateVersion}");
                         if (updateBranch == appUpdater.ApplicationInformation.Branch)
                         {
-                            mvLogger.Debug($"Application Information branch is the same as current branch: {updateBranch + "."}");
+                            logger.Debug($"Application Information branch is the same as current branch: {updateBranch + "."}");
                             // Asks another listener to show the update prompt; this model does not
                             // open it itself.
                             Messenger.Default.Send(new NotificationMessage(MessagingConstants.UpdateAvailable));
                         }
                         else
                         {
-                            mvLogger.Info($"Application Information branch is different as current brach: {updateBranch} - {AppInformation.Branch + ". Skipping update."}");
+                            logger.Info($"Application Information branch is different as current brach: {updateBranch} - {AppInformation.Branch + ". Skipping update."}");
                         }
                     }
                     else
                     {
-                        mvLogger.Info($"Application Information version is the same or newer than the update. {currentVersion} - {updateVersion}. Skipping update.");
+                        logger.Info($"Application Information version is the same or newer than the update. {currentVersion} - {updateVersion}. Skipping update.");
                     }
                 }
             }
             catch (Exception ex)
             {
-                mvLogger.LogException(ex, nameof(CheckForUpdates));
+                logger.LogException(ex, nameof(CheckForUpdates));
             }
         }
     
@@ -181,24 +181,24 @@ namespace Evvavan.ViewModel
                     // Result starts false so an exception in the try still gives
                     // RunWorkerCompleted a bool to cast.
                     workerArgs.Result = false;
-                    mvLogger.Debug("Starting downloading application installer...");
+                    logger.Debug("Starting downloading application installer...");
                     // The handler is removed however the download ends, so a retry adds it once.
                     appUpdater.DownloadProgress += OnDownloadProgress;
                     if (!appUpdater.DownloadApplicationInstaller())
                     {
-                        mvLogger.Error("Application downloading returned faulty result.");
+                        logger.Error("Application downloading returned faulty result.");
                         // This runs on the worker thread, so every dialog goes through Dispatch.
                         this.Dispatch(() => MessageBox.Show(lang.UpdateDownloadFailedDesc, lang.UpdateDownloadFailed)); 
                         workerArgs.Result = false;
                         return;
                     }
-                    mvLogger.Debug("Application installer downloaded");
+                    logger.Debug("Application installer downloaded");
                     this.Dispatch(() => MessageBox.Show(lang.UpdateDownloadSuccessfulDesc, lang.UpdateDownloadSuccessful));
                     workerArgs.Result = true;
                 }
                 catch (Exception ex)
                 {
-                    mvLogger.LogException(ex, nameof(DownloadAndInstallLogic));
+                    logger.LogException(ex, nameof(DownloadAndInstallLogic));
                     this.Dispatch(() => SendErrorReport(ex, lang.UpdateDownloadFailedDesc, lang.UpdateDownloadFailed, nameof(DownloadAndInstallLogic)));
                 }
                 finally
@@ -213,14 +213,14 @@ namespace Evvavan.ViewModel
                 // reported inside DoWork.
                 if ((bool)completedArgs.Result)
                 {
-                    mvLogger.Debug("Starting application installer...");
+                    logger.Debug("Starting application installer...");
                     if (!appUpdater.StartApplicationInstaller())
                     {
-                        mvLogger.Error("Could not start application installer.");
+                        logger.Error("Could not start application installer.");
                         this.Dispatch(() => MessageBox.Show(lang.UpdateInstallStartFailedDesc, lang.UpdateInstallStartFailed));
                         return;
                     }
-                    mvLogger.Debug("Application installer has been successfully started.");
+                    logger.Debug("Application installer has been successfully started.");
                     // Tells listeners the installer is running, typically so the application can
                     // shut down.
                     Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.ExitInitiated));
@@ -247,7 +247,7 @@ namespace Evvavan.ViewModel
             var result = MessageBox.Show(error + lang.GeneralErrorSend, errorTitle, MessageBoxButton.YesNoCancel, MessageBoxImage.Error);
             if (result == MessageBoxResult.Yes || result == MessageBoxResult.OK)
             {
-                if (mvLogger.LogExceptionSentry(ex, additional))
+                if (logger.LogExceptionSentry(ex, additional))
                 {
                     MessageBox.Show(lang.GeneralErrorSent, lang.GeneralErrorTitle, MessageBoxButton.OK, MessageBoxImage.Information);
                 }

@@ -54,25 +54,25 @@ namespace Evvavan.Model.Project
 
             // Both trees start from the first IIfcProject, so only elements reachable in the
             // spatial structure are compared.
-            NonObservableXbimStructureTree originalItems = NonObservableXbimStructureTree.Create(origin);
-            NonObservableXbimStructureTree destinationItems = NonObservableXbimStructureTree.Create(dest);
+            NonObservableXbimStructureTree originTree = NonObservableXbimStructureTree.Create(origin);
+            NonObservableXbimStructureTree destinationTree = NonObservableXbimStructureTree.Create(dest);
 
-            List<IPersistEntity> originItems = originalItems.Flatten().Select(e => e.Entity).ToList();
-            List<IPersistEntity> destItems = destinationItems.Flatten().Select(e => e.Entity).ToList();
+            List<IPersistEntity> originItems = originTree.Flatten().Select(e => e.Entity).ToList();
+            List<IPersistEntity> destItems = destinationTree.Flatten().Select(e => e.Entity).ToList();
 
             // Labels of every origin element, including unchanged ones, so the full origin set can
             // be restored later.
             comparison.AllLabels = originItems.Select(e => e.EntityLabel).ToList();
 
-            int lastProgressValue = 0;
+            int processedCount = 0;
 
             foreach (IPersistEntity origItem in originItems)
             {
-                lastProgressValue++;
+                processedCount++;
                 // Progress spans both loops; for 300 origin and 100 destination items, item 200
                 // reports 50 percent.
                 int progressPercentage =
-                    (int)(((double)lastProgressValue / (originItems.Count + destItems.Count)) * 100);
+                    (int)(((double)processedCount / (originItems.Count + destItems.Count)) * 100);
                 worker?.ReportProgress(progressPercentage, Resources.lang.CompareComparing);
 
                 EvvavanProjectItemComparisonItem item = null;
@@ -127,9 +127,9 @@ namespace Evvavan.Model.Project
             {
                 EvvavanProjectItemComparisonItem item = null;
 
-                lastProgressValue++;
+                processedCount++;
                 int progressPercentage =
-                    (int)(((double)lastProgressValue / (originItems.Count + destItems.Count)) * 100);
+                    (int)(((double)processedCount / (originItems.Count + destItems.Count)) * 100);
                 worker?.ReportProgress(progressPercentage, Resources.lang.CompareComparing);
 
                 // Uses an empty string rather than null, but both fail the check below.

@@ -15,9 +15,9 @@ namespace Evvavan.Model.Xbim
 
         public IfcStore Model { get; set; }
 
-        public ExpressTypeExpander(ExpressType view, IfcStore model)
+        public ExpressTypeExpander(ExpressType expressType, IfcStore model)
         {
-            ExpressType = view;
+            ExpressType = expressType;
             Model = model;
         }
 
