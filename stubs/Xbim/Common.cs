@@ -50,13 +50,11 @@ namespace Xbim.Common.Metadata
         {
             Name = name;
             Type = type;
-            SuperType = superType;
             superType?.subTypes.Add(this);
         }
 
         public string Name { get; }
         public Type Type { get; }
-        public ExpressType SuperType { get; }
         /// <summary>Direct subtypes only.</summary>
         public IEnumerable<ExpressType> SubTypes => subTypes;
 

@@ -57,13 +57,12 @@ namespace Xbim.Ifc.Entities
 
     public abstract class ObjectDefinition : Root, IIfcObjectDefinition
     {
-        internal List<IIfcRelAggregates> isDecomposedBy, decomposes;
+        internal List<IIfcRelAggregates> isDecomposedBy;
         internal List<IIfcRelAssociates> hasAssociations;
         internal List<IIfcRelDefinesByProperties> isDefinedBy;
         internal List<IIfcRelDefinesByType> isTypedBy;
 
         public IEnumerable<IIfcRelAggregates> IsDecomposedBy => Of(isDecomposedBy);
-        public IEnumerable<IIfcRelAggregates> Decomposes => Of(decomposes);
         public IEnumerable<IIfcRelAssociates> HasAssociations => Of(hasAssociations);
     }
 
@@ -110,12 +109,7 @@ namespace Xbim.Ifc.Entities
     public abstract class BuildingStorey : SpatialStructureElement, IIfcBuildingStorey { }
     public abstract class Space : SpatialStructureElement { }
 
-    public abstract class Project : ObjectDefinition, IIfcProject
-    {
-        public IfcLabel? ObjectType => Text(4) is string s ? s : (IfcLabel?)null;
-        public IEnumerable<IIfcRelDefinesByProperties> IsDefinedBy => Of(isDefinedBy);
-        public IEnumerable<IIfcRelDefinesByType> IsTypedBy => Of(isTypedBy);
-    }
+    public abstract class Project : ObjectDefinition, IIfcProject { }
 
     public abstract class TypeObject : ObjectDefinition, IIfcTypeObject
     {
@@ -132,7 +126,6 @@ namespace Xbim.Ifc.Entities
         internal override void Link()
         {
             if (RelatingObject is ObjectDefinition whole) { Add(ref whole.isDecomposedBy, this); }
-            foreach (var part in RelatedObjects.OfType<ObjectDefinition>()) { Add(ref part.decomposes, this); }
         }
     }
 
@@ -186,7 +179,7 @@ namespace Xbim.Ifc.Entities
 
         internal override void Link()
         {
-            foreach (var o in RelatedObjects.OfType<ObjectDefinition>()) { Add(ref o.hasAssociations, this); }
+            foreach (var o in RelatedObjects) { Add(ref o.hasAssociations, this); }
         }
     }
 
@@ -275,7 +268,7 @@ namespace Xbim.Ifc.Entities
         private IEnumerable<Unit> Units => Refs<Unit>(0);
 
         /// <summary>Metres per model length unit: 0.001 for millimetres, 0.3048 for feet; 1 when no length unit is given.</summary>
-        public double LengthUnitPower => Units.OfType<Entity>().Where(u => u.Enum(1) == "LENGTHUNIT").Select(Power).FirstOrDefault(p => p != 0) is double p && p != 0 ? p : 1;
+        public double LengthUnitPower => Units.Where(u => u.Enum(1) == "LENGTHUNIT").Select(Power).FirstOrDefault(p => p != 0) is double p && p != 0 ? p : 1;
 
         private static double Power(Entity unit)
         {

@@ -25,7 +25,7 @@ namespace Xbim.Ifc
     {
     }
 
-    public class IfcStore : IModel, IDisposable
+    public class IfcStore : IModel
     {
         private readonly EntityCollection instances;
         private readonly List<string> header = new List<string>();
@@ -43,7 +43,7 @@ namespace Xbim.Ifc
         public IfcSchemaVersion IfcSchemaVersion { get; }
         public IEntityCollection Instances => instances;
         public ExpressMetaData Metadata { get; }
-        /// <summary>Empty until a Xbim3DModelContext has been created for the model.</summary>
+        /// <summary>Empty until CreateContext has run on a Xbim3DModelContext of the model.</summary>
         public IGeometryStore GeometryStore => geometry;
         public IEnumerable<IReferencedModel> ReferencedModels => referencedModels;
 
@@ -151,26 +151,25 @@ namespace Xbim.Ifc
         /// Writes the model as STEP text: IfcZip into a zip holding one .ifc, Xbim as plain text. The file
         /// gets the extension of its format (for example "model.tmp" saved as IfcZip becomes "model.ifczip").
         /// </summary>
-        public void SaveAs(string fileName, IfcStorageType? format = null, ReportProgressDelegate progDelegate = null)
+        public void SaveAs(string fileName, IfcStorageType format)
         {
-            var storage = format ?? (Path.GetExtension(fileName).ToLowerInvariant() == ".ifczip" ? IfcStorageType.IfcZip : IfcStorageType.Xbim);
-            var path = Path.ChangeExtension(fileName, storage == IfcStorageType.IfcZip ? ".ifczip" : ".xbim");
+            var path = Path.ChangeExtension(fileName, format == IfcStorageType.IfcZip ? ".ifczip" : ".xbim");
             using (var file = File.Create(path))
             {
-                if (storage != IfcStorageType.IfcZip)
+                if (format != IfcStorageType.IfcZip)
                 {
-                    Write(file, progDelegate);
+                    Write(file);
                     return;
                 }
                 using (var zip = new ZipArchive(file, ZipArchiveMode.Create))
                 using (var entry = zip.CreateEntry(Path.GetFileNameWithoutExtension(path) + ".ifc").Open())
                 {
-                    Write(entry, progDelegate);
+                    Write(entry);
                 }
             }
         }
 
-        private void Write(Stream stream, ReportProgressDelegate progDelegate)
+        private void Write(Stream stream)
         {
             using (var writer = new StreamWriter(stream, StepReader.FileEncoding, 65536, true) { NewLine = "\r\n" })
             {
@@ -179,7 +178,6 @@ namespace Xbim.Ifc
                 header.ForEach(h => writer.WriteLine(h + ";"));
                 writer.WriteLine("ENDSEC;");
                 writer.WriteLine("DATA;");
-                int count = 0, total = Math.Max(1, instances.Count);
                 foreach (var entity in instances.All)
                 {
                     writer.Write('#');
@@ -187,7 +185,6 @@ namespace Xbim.Ifc
                     writer.Write('=');
                     writer.Write(entity.Body);
                     writer.WriteLine(";");
-                    if (progDelegate != null && ++count % 1000 == 0) { progDelegate(count * 100 / total, "Saving"); }
                 }
                 writer.WriteLine("ENDSEC;");
                 writer.WriteLine("END-ISO-10303-21;");
@@ -211,8 +208,6 @@ namespace Xbim.Ifc
             referencedModels.Clear();
             instances.Clear();
         }
-
-        public void Dispose() => Close();
 
         private class GeometryState : IGeometryStore
         {
@@ -251,7 +246,6 @@ namespace Xbim.Ifc
                 byLabel.Clear();
             }
 
-            public int Count => list.Count;
             public IEnumerable<T> OfType<T>() => list.OfType<T>();
             public IEnumerable<IPersistEntity> OfType(string typeName, bool activate) =>
                 list.Where(e => string.Equals(e.ExpressType?.Name, typeName, StringComparison.OrdinalIgnoreCase));

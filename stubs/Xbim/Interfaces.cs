@@ -25,7 +25,6 @@ namespace Xbim.Ifc4.Interfaces
     public interface IIfcObjectDefinition : IIfcRoot
     {
         IEnumerable<IIfcRelAggregates> IsDecomposedBy { get; }
-        IEnumerable<IIfcRelAggregates> Decomposes { get; }
         IEnumerable<IIfcRelAssociates> HasAssociations { get; }
     }
 

@@ -8,7 +8,7 @@ namespace Xbim.Ifc2x3.Kernel
 {
     public class IfcRoot : Root { }
     public class IfcObject : ObjectEntity { }
-    public class IfcProject : Project, IIfcObject { }
+    public class IfcProject : ObjectEntity, IIfcProject { }
     public class IfcTypeObject : TypeObject { }
     public class IfcRelationship : Relationship { }
     public class IfcRelAggregates : RelAggregates { }

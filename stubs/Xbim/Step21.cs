@@ -27,12 +27,6 @@ namespace Xbim.IO.Step21
         public object Value;
     }
 
-    /// <summary>A derived attribute ('*').</summary>
-    internal sealed class StepDerived
-    {
-        public static readonly StepDerived Instance = new StepDerived();
-    }
-
     /// <summary>Reads the statements of a STEP file: header statements as text, data records as label and body.</summary>
     internal static class StepReader
     {
@@ -125,8 +119,8 @@ namespace Xbim.IO.Step21
             char c = s[pos];
             switch (c)
             {
-                case '$': pos++; return null;
-                case '*': pos++; return StepDerived.Instance;
+                case '$':
+                case '*': pos++; return null;
                 case '#':
                     int start = ++pos;
                     while (pos < s.Length && char.IsDigit(s[pos])) { pos++; }
