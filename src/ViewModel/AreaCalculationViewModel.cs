@@ -56,13 +56,10 @@ namespace Evvavan.ViewModel
             });
         }
 
-        /// <summary>
-        /// A fresh calculator each time, since AreaCalculator keeps the units of the first model it sees.
-        /// </summary>
         private void ListItems()
         {
             var model = SimpleIoc.Default.GetInstance<MainViewModel>().CurrentModel;
-            var calculator = SimpleIoc.Default.GetInstanceWithoutCaching<IAreaCalculator>();
+            var calculator = SimpleIoc.Default.GetInstance<IAreaCalculator>();
             Items = SimpleIoc.Default.GetInstance<IProductSelector>().GetAllElementsByCalculationType(model, selectedType.Type)
                 .Select(p => new AreaCalculationItem { Name = p.Name ?? string.Empty, Area = calculator.GetArea(p, model) }).ToList();
             RaisePropertyChanged(nameof(SelectedType));

@@ -1619,13 +1619,14 @@ namespace Evvavan.ViewModel
 
                                         // The upload reads the path with the node's extension in
                                         // place of ".tmp", where SaveAs has written the file.
-                                        using (var savedFile = File.OpenRead(tempFile.Replace(".tmp", projectFile.Extension)))
+                                        var savedPath = tempFile.Replace(".tmp", projectFile.Extension);
+                                        using (var savedFile = File.OpenRead(savedPath))
                                         {
                                             db.FileStorage.Upload(projectFile.FileRef, projectFile.Name, savedFile);
                                         }
 
                                         File.Delete(tempFile);
-                                        File.Delete(tempFile.Replace(".tmp", projectFile.Extension));
+                                        File.Delete(savedPath);
 
                                         mvLogger.Debug("Project file " + projectFile.Name + " has been inserted into DB.");
                                     }

@@ -133,7 +133,7 @@ namespace Evvavan.Model.Project
                 worker?.ReportProgress(progressPercentage, Resources.lang.CompareComparing);
 
                 // Uses an empty string rather than null, but both fail the check below.
-                string destGlobalId = destItem is IIfcObject ifcObj ? ifcObj.GlobalId.ToString() : string.Empty;
+                string destGlobalId = destItem.GetGlobalId();
 
                 if (!string.IsNullOrEmpty(destGlobalId))
                 {

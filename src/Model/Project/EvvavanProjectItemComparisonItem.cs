@@ -39,7 +39,7 @@ namespace Evvavan.Model.Project
             // With both entities null GlobalId and ObjectType are null, while Name, Label and Type
             // become empty strings.
             IPersistEntity entity = SourceItem ?? DestItem;
-            GlobalId = entity == null ? null : entity is IIfcObject globalIdObject ? globalIdObject.GlobalId.ToString() : string.Empty;
+            GlobalId = entity?.GetGlobalId();
             ObjectType = entity == null ? null : entity is IIfcObject typedObject ? typedObject.ObjectType.ToString() : string.Empty;
             Type = SourceItem?.ExpressType?.Name ?? DestItem?.ExpressType?.Name ?? string.Empty;
         }
