@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Evvavan.Dependencies;
 using Evvavan.Model.Extensions;
@@ -75,10 +74,8 @@ namespace Evvavan.Tests
         [Fact]
         public void Coverings_stand_in_for_slabs_in_a_model_without_slabs()
         {
-            var path = TestEnvironment.TempFile(".ifc");
-            File.WriteAllText(path, File.ReadAllText(TestEnvironment.DataFile("house-v1.ifc"))
+            var model = IfcReadingTests.HouseWith(text => text
                 .Replace("IFCSLAB(", "IFCCOVERING(").Replace(".FLOOR.)", ".FLOORING.)").Replace(".ROOF.)", ".ROOFING.)"));
-            var model = TestEnvironment.Open(path);
             var selector = TestEnvironment.Get<IProductSelector>();
 
             Assert.Equal(new[] { House.FloorSlab }, selector.GetFirstFloorElements(model).Select(p => p.GetGlobalId()));

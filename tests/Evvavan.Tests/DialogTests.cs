@@ -57,10 +57,10 @@ namespace Evvavan.Tests
                 projects.SetProject(null);
             }
 
-            var item = sent.Single(m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2f").Target as EvvavanProjectItem;
+            var item = sent.Single(m => m.Notification == MessagingConstants.ImportIfcInitated).Target as EvvavanProjectItem;
             Assert.Same(import.ProjectItem, item);
             Assert.Equal(("house v2", "2b", "Main 2"), (item.Node.Name, item.Node.Version, item.Metadata.Name));
-            Assert.Contains(sent, m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2e");
+            Assert.Contains(sent, m => m.Notification == MessagingConstants.CloseImportInitiated);
         }
 
         [Fact]
@@ -92,7 +92,7 @@ namespace Evvavan.Tests
             Assert.Equal("New name", configurator.Settings.UserName);
             Assert.Equal((Languages.Dutch, "Nederlands"), (configurator.Settings.ApplicationConfiguration.LanguageKey, configurator.Settings.ApplicationConfiguration.LanguageValue));
             Assert.Equal(new[] { "New name", "Old name" }, project.Comments.Select(c => c.UserName));
-            Assert.Contains(sent, m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e1e1e");
+            Assert.Contains(sent, m => m.Notification == MessagingConstants.CloseSettingsInitiated);
         }
 
         [Fact]
@@ -127,7 +127,7 @@ namespace Evvavan.Tests
             try
             {
                 // What IfcCompare3dWindow sends once rendered.
-                sent = Sent(() => Messenger.Default.Send(new NotificationMessage(this, "d5b627ba-49d6-48d4-a5e2-2733a72e2e3e")));
+                sent = Sent(() => Messenger.Default.Send(new NotificationMessage(this, MessagingConstants.InitializeCompare3dViewModel)));
             }
             finally
             {
@@ -136,8 +136,8 @@ namespace Evvavan.Tests
 
             Assert.Same(v2.Node.ComparisonModel, compare.OriginalModel);
             Assert.Same(v1.Node.ComparisonModel, compare.DestinationModel);
-            Assert.Equal(lang.IfcCompare3dOriginalModel + " (house  v: 2)", sent.Single(m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e1b").Target);
-            Assert.Equal(lang.IfcCompare3dDestinationModel + " (house  v: 1)", sent.Single(m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e1c").Target);
+            Assert.Equal(lang.IfcCompare3dOriginalModel + " (house  v: 2)", sent.Single(m => m.Notification == MessagingConstants.TitleOriginal3dViewerChanged).Target);
+            Assert.Equal(lang.IfcCompare3dDestinationModel + " (house  v: 1)", sent.Single(m => m.Notification == MessagingConstants.TitleDestination3dViewerChanged).Target);
         }
 
         [Fact]
@@ -149,7 +149,7 @@ namespace Evvavan.Tests
 
             var sent = Sent(() => main.HideSelectedElement.Execute(null));
 
-            Assert.Equal(new[] { label }, sent.Single(m => m.Notification == "d5b627ba-49d6-48d4-a5e2-2733a72e2e2a").Target as List<int>);
+            Assert.Equal(new[] { label }, sent.Single(m => m.Notification == MessagingConstants.HideElementsInitiated).Target as List<int>);
             Assert.Null(main.CurrentItem);
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Evvavan.Dependencies;
@@ -14,10 +15,12 @@ namespace Evvavan.Tests
     /// </summary>
     public class IfcReadingTests
     {
-        internal static IfcStore HouseWith(string find, string replacement)
+        internal static IfcStore HouseWith(string find, string replacement) => HouseWith(text => text.Replace(find, replacement));
+
+        internal static IfcStore HouseWith(Func<string, string> edit)
         {
             var path = TestEnvironment.TempFile(".ifc");
-            File.WriteAllText(path, File.ReadAllText(TestEnvironment.DataFile("house-v1.ifc")).Replace(find, replacement));
+            File.WriteAllText(path, edit(File.ReadAllText(TestEnvironment.DataFile("house-v1.ifc"))));
             return TestEnvironment.Open(path);
         }
 

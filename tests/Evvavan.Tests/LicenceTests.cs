@@ -76,26 +76,27 @@ namespace Evvavan.Tests
 
             var started = DateTime.Today.AddDays(-15);
             StartTrial(started);
-            InDutch(() => new LingManager().Activate());
+            var later = new LingManager();
+            InDutch(() => later.Activate());
 
             Assert.Equal(started, TrialStart());
+            Assert.False(later.IsActivated);
+            Assert.NotEqual(LicenseValidationResult.TrialExpired, later.LastActivationResult);
         }
 
         /// <summary>
         /// TrialViewModel, which lays out the expired trial, has a property of a WPF window type
         /// and cannot load here.
         /// </summary>
-        [Theory]
-        [InlineData(15, false)]
-        [InlineData(16, true)]
-        public void Trial_started_in_English_expires_after_15_days_in_Dutch(int daysAgo, bool expired)
+        [Fact]
+        public void Trial_started_in_English_expires_after_15_days_in_Dutch()
         {
-            StartTrial(DateTime.Now.AddDays(-daysAgo));
+            StartTrial(DateTime.Now.AddDays(-16));
             var manager = new LingManager();
             InDutch(() => manager.Activate());
 
             Assert.False(manager.IsActivated);
-            Assert.Equal(expired, manager.LastActivationResult == LicenseValidationResult.TrialExpired);
+            Assert.Equal(LicenseValidationResult.TrialExpired, manager.LastActivationResult);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace Evvavan.Tests
 
         /// <summary>
         /// The folder where LingManager keeps its trial and activation files (App.config's log
-        /// folder; the program never creates it).
+        /// folder; only the log appender that App.OnStartup configures creates it).
         /// </summary>
         public static string EvvaVanFolder => Path.Combine(AppData, "EvvaVan");
 
@@ -46,7 +46,7 @@ namespace Evvavan.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
             AppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            Directory.CreateDirectory(Path.Combine(AppData, "EvvaVan"));
+            Directory.CreateDirectory(EvvaVanFolder);
             AppDomain.CurrentDomain.DomainUnload += (s, e) =>
             {
                 try { Directory.Delete(root, true); } catch (IOException) { }
